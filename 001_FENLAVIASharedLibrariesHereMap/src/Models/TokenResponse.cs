@@ -1,0 +1,12 @@
+namespace FENLAVIA.SharedLibraries.HereMap.Models
+{
+    /// <summary>
+    /// Field names match the token endpoint's JSON; expires_in is read but never checked here.
+    /// </summary>
+    public class TokenResponse
+    {
+        public string access_token { get; set; }
+        public string token_type { get; set; }
+        public int expires_in { get; set; }
+    }
+}

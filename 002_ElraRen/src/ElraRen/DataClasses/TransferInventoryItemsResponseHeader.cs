@@ -1,0 +1,12 @@
+using System.Web.Services.Protocols;
+
+namespace ElraRen.DataClasses
+{
+    /// <summary>
+    /// SOAP header that carries only a TransactionID.
+    /// </summary>
+    public class TransferInventoryItemsResponseHeader: SoapHeader
+    {
+        public string TransactionID { get; set; }
+    }
+}
