@@ -48,6 +48,20 @@ namespace DTProductASMXService.GeneralClasses
         }
     }
 
+    /// <summary>
+    /// Puts DTAuthenticate in front of the web method it marks.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public class DTAuthenticateAttribute : SoapExtensionAttribute
+    {
+        public override Type ExtensionType
+        {
+            get { return typeof(DTAuthenticate); }
+        }
+
+        public override int Priority { get; set; }
+    }
+
     public class DTAuthenticate : SoapExtension
     {
         public override void ProcessMessage(SoapMessage message)

@@ -41,4 +41,29 @@ namespace ElraRen.DataClasses
         public string TransactionID { set; get; }
         public string OrderNumber { set; get; }
     }
+
+    public class DriverRatingResponseHeader : FoodShipmentOrderResponseHeader
+    {
+
+    }
+
+    public class RiderCoordinatesResponseHeader : FoodShipmentOrderResponseHeader
+    {
+
+    }
+
+    public class OrderHistoryResponseHeader : OrderDetailsFromCourierResponseHeader
+    {
+
+    }
+
+    public class LastMileCheckResponseHeader : IVRDeliveryConfirmationCheckResponseHeader
+    {
+
+    }
+
+    public class IVRUpdateResponseHeader : IVRDeliveryConfirmationUpdateResponseHeader
+    {
+
+    }
 }
