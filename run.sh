@@ -21,7 +21,8 @@ install_packages() {
 }
 
 build() {
-    dotnet build "${WEBROOT}/VelsaLia.csproj" -nologo -v q
+    dotnet build "${WEBROOT}/VelsaLia.csproj" -nologo -v q -clp:ErrorsOnly
+    dotnet build "${ROOT}/stubs/SqlServer/SqlServerStandIn.csproj" -nologo -v q -clp:ErrorsOnly -o "${STATE}/sqlserver"
 }
 
 wait_port() {
@@ -32,6 +33,21 @@ wait_port() {
     done
     echo "${name} did not open port ${port}" >&2
     return 1
+}
+
+start_database() {
+    local cluster
+    cluster=$(pg_lsclusters -h | awk 'NR==1 {print $1" "$2}')
+    pg_ctlcluster ${cluster} start 2>/dev/null || true
+    wait_port 5432 PostgreSQL
+    runuser -u postgres -- psql -q -v ON_ERROR_STOP=1 <<'SQL'
+SELECT 'CREATE ROLE velsalia LOGIN PASSWORD ''velsalia-local''' WHERE NOT EXISTS (SELECT 1 FROM pg_roles WHERE rolname = 'velsalia') \gexec
+SELECT 'CREATE DATABASE velsalia OWNER velsalia' WHERE NOT EXISTS (SELECT 1 FROM pg_database WHERE datname = 'velsalia') \gexec
+SQL
+    PGPASSWORD=velsalia-local psql -q -h 127.0.0.1 -U velsalia -d velsalia -v ON_ERROR_STOP=1 -f "${ROOT}/stubs/SqlServer/schema.sql"
+    dotnet "${STATE}/sqlserver/SqlServerStandIn.dll" > "${STATE}/sqlserver.log" 2>&1 &
+    PIDS+=($!)
+    wait_port 1433 "SQL Server stand-in"
 }
 
 start_web() {
@@ -53,9 +69,10 @@ stop_all() {
 
 start_all() {
     install_packages
-    build
     mkdir -p "${STATE}"
+    build
     trap stop_all EXIT
+    start_database
     start_web
 }
 
