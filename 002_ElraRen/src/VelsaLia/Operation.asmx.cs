@@ -541,7 +541,7 @@ namespace VelsaLia
 
             ShipmentStatusResponseHeader.TransactionID = RequestHeader.TransactionID;
             ShipmentStatusResponseHeader.OrderNumber = shipmentStatusRequestData.OrderNumber;
-            ShipmentOrderResponseHeader.LPRefNumber = shipmentStatusRequestData.LPRefNumber;
+            ShipmentStatusResponseHeader.LPRefNumber = shipmentStatusRequestData.LPRefNumber;
             g_CompanyUno = Common.CompanyUno;
             try
             {
@@ -783,7 +783,7 @@ namespace VelsaLia
         [DTAuthenticate()]
         [SoapHeader("authHeader", Required = true)]
         [SoapHeader("RequestHeader", Direction = SoapHeaderDirection.In)]
-        [SoapHeader("ShipmentOrderResponseHeader", Direction = SoapHeaderDirection.Out)]
+        [SoapHeader("TransferInventoryItemsResponseHeader", Direction = SoapHeaderDirection.Out)]
 
         public TransferredInventoryItemResponseData TransferInventoryItem(List<TransferredInventoryItemRequestData> LstTransferredInventoryItemRequestData)
         {
@@ -795,7 +795,7 @@ namespace VelsaLia
                 g_Common.LogData("RequestHeader.TransactionID : " + RequestHeader.TransactionID);
 
 
-                MaterialMasterOrderResponseHeader.TransactionID = RequestHeader.TransactionID;
+                TransferInventoryItemsResponseHeader.TransactionID = RequestHeader.TransactionID;
                 g_CompanyUno = Common.CompanyUno;
 
 
@@ -804,8 +804,8 @@ namespace VelsaLia
                 xmlTransferInventoryItemDetails.Append("<Root>");
                 foreach (var requestrow in LstTransferredInventoryItemRequestData)
                 {
-                    int i = 0;
-                    foreach (var row in LstTransferredInventoryItemRequestData)
+                    var row = requestrow;
+                    for (int i = 0; i < row.TransferredInventoryItems.Count; i++)
                     {
                         TransferredInventoryItems TransferredInventoryItemsRow = new TransferredInventoryItems();
 
@@ -839,13 +839,10 @@ namespace VelsaLia
                         xmlTransferInventoryItemDetails.Append(" Description='" + SecurityElement.Escape(row.TransferredInventoryItems[i].Description) + "'");
                         xmlTransferInventoryItemDetails.Append(" SerialNumber='" + SecurityElement.Escape(row.TransferredInventoryItems[i].SerialNumber) + "'");
                         xmlTransferInventoryItemDetails.Append(" TONumber='" + SecurityElement.Escape(row.TransferredInventoryItems[i].TONumber) + "'");
-                        // CancelSerialAssignment is read from a freshly created
-                        // TransferredInventoryItems, not from the request item.
-                        xmlTransferInventoryItemDetails.Append(" CancelSerialAssignment='" + GConvert.ToBoolean(TransferredInventoryItemsRow.CancelSerialAssignement).ToString() + "'");
+                        xmlTransferInventoryItemDetails.Append(" CancelSerialAssignment='" + GConvert.ToBoolean(row.TransferredInventoryItems[i].CancelSerialAssignement).ToString() + "'");
                         xmlTransferInventoryItemDetails.Append(" ItemReferenceNumber1='" + SecurityElement.Escape(row.TransferredInventoryItems[i].ItemReferenceNumber1) + "'");
                         xmlTransferInventoryItemDetails.Append(" ItemReferenceNumber2='" + SecurityElement.Escape(row.TransferredInventoryItems[i].ItemReferenceNumber2) + "'");
                         xmlTransferInventoryItemDetails.Append(" />");
-                        i = i + 1;
                     }
                 }
 
@@ -866,7 +863,7 @@ namespace VelsaLia
                     {
                         updatedetail.Complete();
                         response.Status = CONST_strSuccess;
-                        MaterialMasterOrderResponseHeader.TransactionID = Convert.ToString(g_OutParameter64);
+                        TransferInventoryItemsResponseHeader.TransactionID = Convert.ToString(g_OutParameter64);
                     }
                     else
                     {
@@ -938,6 +935,7 @@ namespace VelsaLia
                         {
                             // A row with a positive TripUno is an assigned order. Other rows are
                             // reported as "Order Not Found".
+                            response = new DriverDeliveryOrderListResponseData();
                             if (Convert.ToInt64(rowItem["TripUno"]) > 0)
                             {
                                 response.OrderNumber = Convert.ToString(rowItem["ClientOrderNumber"]);
