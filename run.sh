@@ -23,6 +23,7 @@ install_packages() {
 build() {
     dotnet build "${WEBROOT}/VelsaLia.csproj" -nologo -v q -clp:ErrorsOnly
     dotnet build "${ROOT}/stubs/SqlServer/SqlServerStandIn.csproj" -nologo -v q -clp:ErrorsOnly -o "${STATE}/sqlserver"
+    dotnet build "${ROOT}/stubs/HereApi/HereApiStandIn.csproj" -nologo -v q -clp:ErrorsOnly -o "${STATE}/hereapi"
 }
 
 wait_port() {
@@ -50,6 +51,12 @@ SQL
     wait_port 1433 "SQL Server stand-in"
 }
 
+start_here_api() {
+    dotnet "${STATE}/hereapi/HereApiStandIn.dll" --contentRoot "${STATE}/hereapi" > "${STATE}/hereapi.log" 2>&1 &
+    PIDS+=($!)
+    wait_port 5080 "HERE API stand-in"
+}
+
 start_web() {
     mkdir -p "${STATE}/nginx"
     sed -e "s#@STATE@#${STATE}#g" -e "s#@WEBROOT@#${WEBROOT}#g" "${ROOT}/stubs/nginx.conf" > "${STATE}/nginx/nginx.conf"
@@ -73,6 +80,7 @@ start_all() {
     build
     trap stop_all EXIT
     start_database
+    start_here_api
     start_web
 }
 

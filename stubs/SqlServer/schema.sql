@@ -741,7 +741,7 @@ RETURNS TABLE (orderuno bigint, requestedsystem text, ordernumber text, demandse
                lprefnumber text, lpid text, status text, orderinitiator text)
 LANGUAGE sql STABLE AS $fn$
     SELECT o.order_uno, o.requested_system, o.order_number, o.demand_sequence_id, o.client_reference_id, o.lp_ref_number::text,
-           'LTMS', s.status_name, o.requested_system
+           NULL::text, s.status_name, o.requested_system
     FROM orders o JOIN order_status s ON s.order_status_uno = o.order_status_uno
     WHERE o.company_uno = companyuno AND o.order_status_uno = 4 AND NOT o.shipment_confirmed
     ORDER BY o.order_uno
