@@ -222,7 +222,7 @@ INSERT INTO order_status VALUES
     (7, 'RETURNED', 'Returned'), (8, 'RESCHEDULED', 'Rescheduled')
 ON CONFLICT DO NOTHING;
 
-INSERT INTO channel_limit VALUES ('EXPRESS', 3600, 30000), ('DEFAULT', 7200, 60000) ON CONFLICT DO NOTHING;
+INSERT INTO channel_limit VALUES ('EXPRESS', 3600, 30000), ('QUICK', 900, 50000), ('DEFAULT', 7200, 60000) ON CONFLICT DO NOTHING;
 
 INSERT INTO driver (company_uno, agent_name, latitude, longitude, location_en, location_ol) VALUES
     (1, 'rider.deira', 25.2711, 55.3075, 'Deira, Dubai', 'ديرة، دبي'),
