@@ -9,7 +9,7 @@ namespace VelsaLia.Tests
     /// </summary>
     public class OrderTests
     {
-        public static string CreateOrder(string orderNumber, string skuA = "SKU-A", string skuB = "SKU-B", string orderType = "NEW", string city = "DXB")
+        internal static string CreateOrder(string orderNumber, string skuA = "SKU-A", string skuB = "SKU-B", string orderType = "NEW", string city = "DXB")
         {
             var reply = Soap.Call("Operation", "ShipmentOrder", "<shipmentOrderRequestData><OrderNumber>" + orderNumber + "</OrderNumber>"
                 + "<CustomerName>Mariam</CustomerName><Address>Villa 7</Address><City>" + city + "</City><OrderType>" + orderType + "</OrderType>"
@@ -21,7 +21,7 @@ namespace VelsaLia.Tests
             return reply.Value("LPRefNumber");
         }
 
-        public static void CloseOrder(string orderNumber, string deliveredBy, DateTime deliveryTime)
+        internal static void CloseOrder(string orderNumber, string deliveredBy, DateTime deliveryTime)
         {
             var reply = Soap.Call("Operation", "OrderClosure", "<orderClosureData><OrderNumber>" + orderNumber + "</OrderNumber>"
                 + "<DeliveryTime>" + deliveryTime.ToString("s") + "</DeliveryTime><DeliveryStatus>DELIVERED</DeliveryStatus><DeliveredBy>" + deliveredBy + "</DeliveredBy>"
