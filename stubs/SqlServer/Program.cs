@@ -219,7 +219,7 @@ sealed class TdsSession
         {
             Console.WriteLine($"login of {user} to {database} failed: {ex.Message}");
             reply.Error(18456, 14, $"Login failed for user '{user}'.");
-            reply.Raw(Done(0xFD, 0x02, 0));
+            reply.Bytes(Done(0xFD, 0x02, 0));
             await SendAsync(reply.ToArray());
             return false;
         }
@@ -234,11 +234,11 @@ sealed class TdsSession
         ack.Bytes(new byte[] { 16, 0, 0, 0 });
         reply.Byte(0xAD);
         reply.UShort((ushort)ack.Length);
-        reply.Raw(ack.ToArray());
+        reply.Bytes(ack.ToArray());
         reply.EnvChange(1, w => w.BVarChar(database), w => w.BVarChar("master"));
         reply.EnvChange(7, w => { w.Byte(5); w.Bytes(TdsWriter.Collation); }, w => w.Byte(0));
         reply.EnvChange(4, w => w.BVarChar(g_PacketSize.ToString(CultureInfo.InvariantCulture)), w => w.BVarChar("4096"));
-        reply.Raw(Done(0xFD, 0, 0));
+        reply.Bytes(Done(0xFD, 0, 0));
         await SendAsync(reply.ToArray());
         return true;
     }
@@ -287,10 +287,10 @@ sealed class TdsSession
                 break;
             default:
                 reply.Error(8509, 16, $"Transaction manager request {kind} is not supported.");
-                reply.Raw(Done(0xFD, 0x02, 0));
+                reply.Bytes(Done(0xFD, 0x02, 0));
                 return reply.ToArray();
         }
-        reply.Raw(Done(0xFD, 0, 0));
+        reply.Bytes(Done(0xFD, 0, 0));
         return reply.ToArray();
     }
 
@@ -322,7 +322,7 @@ sealed class TdsSession
             if (function == null)
             {
                 reply.Error(2812, 16, $"Could not find stored procedure '{procedure}'.");
-                reply.Raw(Done(0xFE, 0x02, 0));
+                reply.Bytes(Done(0xFE, 0x02, 0));
                 return reply.ToArray();
             }
             if (function.ReturnsCursors && g_Transaction == null)
@@ -365,17 +365,17 @@ sealed class TdsSession
                     int index = row.Names == null ? -1 : row.Names.FindIndex(n => string.Equals(n, column, StringComparison.OrdinalIgnoreCase));
                     reply.ReturnValue(ordinal, parameter, index < 0 ? null : row.Rows[0][index]);
                 }
-                reply.Raw(Done(0xFE, 0, 0));
+                reply.Bytes(Done(0xFE, 0, 0));
             }
             else
             {
                 foreach (var set in resultSets)
                 {
                     reply.ResultSet(set.Names, set.Types, set.Rows);
-                    reply.Raw(Done(0xFF, 0x11, set.Rows.Count));
+                    reply.Bytes(Done(0xFF, 0x11, set.Rows.Count));
                 }
                 reply.ReturnStatus(0);
-                reply.Raw(Done(0xFE, 0, 0));
+                reply.Bytes(Done(0xFE, 0, 0));
             }
         }
         catch (PostgresException ex)
@@ -387,7 +387,7 @@ sealed class TdsSession
             }
             reply = new TdsWriter();
             reply.Error(50000, 16, ex.MessageText);
-            reply.Raw(Done(0xFE, 0x02, 0));
+            reply.Bytes(Done(0xFE, 0x02, 0));
         }
         return reply.ToArray();
     }
@@ -465,7 +465,7 @@ sealed class TdsSession
         return command;
     }
 
-    static object ToText(object value) => value switch
+    internal static object ToText(object value) => value switch
     {
         null => DBNull.Value,
         DateTime d => d.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture),
@@ -641,7 +641,6 @@ sealed class TdsWriter
     public byte[] ToArray() => g_Data.ToArray();
     public void Byte(byte value) => g_Data.WriteByte(value);
     public void Bytes(byte[] value) => g_Data.Write(value);
-    public void Raw(byte[] value) => g_Data.Write(value);
     public void UShort(ushort value) { Span<byte> b = stackalloc byte[2]; BinaryPrimitives.WriteUInt16LittleEndian(b, value); g_Data.Write(b); }
     public void Int(int value) { Span<byte> b = stackalloc byte[4]; BinaryPrimitives.WriteInt32LittleEndian(b, value); g_Data.Write(b); }
     public void Long(long value) { Span<byte> b = stackalloc byte[8]; BinaryPrimitives.WriteInt64LittleEndian(b, value); g_Data.Write(b); }
@@ -656,7 +655,7 @@ sealed class TdsWriter
         oldValue(body);
         Byte(0xE3);
         UShort((ushort)body.Length);
-        Raw(body.ToArray());
+        Bytes(body.ToArray());
     }
 
     public void Error(int number, byte severity, string message)
@@ -671,7 +670,7 @@ sealed class TdsWriter
         body.Int(1);
         Byte(0xAA);
         UShort((ushort)body.Length);
-        Raw(body.ToArray());
+        Bytes(body.ToArray());
     }
 
     public void ReturnStatus(int value)
@@ -809,17 +808,11 @@ sealed class TdsWriter
 
     static byte[] Encode(TdsType type, object value)
     {
-        string text = value switch
+        if (value is byte[] raw)
         {
-            byte[] raw => null,
-            DateTime d => d.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture),
-            IFormattable f => f.ToString(null, CultureInfo.InvariantCulture),
-            _ => value.ToString()
-        };
-        if (text == null)
-        {
-            return (byte[])value;
+            return raw;
         }
+        string text = (string)TdsSession.ToText(value);
         return type.Code is 0xA7 or 0xAF ? Encoding.Latin1.GetBytes(text) : Encoding.Unicode.GetBytes(text);
     }
 }
