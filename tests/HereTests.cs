@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using FENLAVIA.SharedLibraries.HereMap.Models;
 using Xunit;
 
@@ -31,27 +32,40 @@ namespace VelsaLia.Tests
                 .Select(r => r.Value("ItemSKU") + ":" + r.Value("Eligibility") + ":" + r.Value("AgentName")).ToArray();
         }
 
+        private static string RunExample(string exe)
+        {
+            var info = new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process process = Process.Start(info))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+                return output;
+            }
+        }
+
         [Fact]
         public void ExampleRunsEveryPublicCall()
         {
-            string exe = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "../../../../001_FENLAVIASharedLibrariesHereMap/example/bin/Debug/net48/FENLAVIA.SharedLibraries.HereMap.Example.exe");
-            var info = new ProcessStartInfo("mono", "\"" + Path.GetFullPath(exe) + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
-            string output;
-            using (Process process = Process.Start(info))
-            {
-                output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                Assert.Equal(0, process.ExitCode);
-            }
-            Assert.Contains("GetLocation(25.2048, 55.2708): Downtown Dubai, Dubai, United Arab Emirates (Dubai, ARE)", output);
-            Assert.Contains("GetLocation(24.4539, 54.3773): Al Markaziyah, Abu Dhabi, United Arab Emirates (Abu Dhabi, ARE)", output);
+            string exe = Path.GetFullPath(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "../../../../001_FENLAVIASharedLibrariesHereMap/example/bin/Debug/net48/FENLAVIA.SharedLibraries.HereMap.Example.exe"));
+            var config = XDocument.Load(exe + ".config");
+            var settings = config.Root.Element("appSettings");
+            settings.Elements("add").Where(e => ((string)e.Attribute("key")).StartsWith("HereMap.Token")).Remove();
+            settings.Add(new XElement("add", new XAttribute("key", "HereMap.Token"), new XAttribute("value", "1600000000.expired")),
+                new XElement("add", new XAttribute("key", "HereMap.TokenExpiry"), new XAttribute("value", "2020-09-13T12:26:40.0000000Z")));
+            config.Save(exe + ".config");
+
+            string output = RunExample(exe);
+            Assert.Contains("GetLocation(25.2048, 55.2708): Downtown Dubai, Dubai, United Arab Emirates (Dubai, Dubai, ARE)", output);
+            Assert.Contains("GetLocation(24.2075, 55.7447): Al Ain, Abu Dhabi, United Arab Emirates (Al Ain, Abu Dhabi, ARE)", output);
             Assert.Matches("GetRoutingMatrixAsync: accepted \\S+", output);
-            Assert.Matches("GetToken: (bearer token|the stored token is used)", output);
+            Assert.Contains("GetToken: bearer token, 86399 s", output);
             foreach (string call in new[] { "GetRoutingMatrix", "GetRoutingMatrixStatus", "GetRoutingMatrixStatusWithToken", "GetRoutingMatrix\\(token\\)" })
             {
                 Assert.Matches(call + ": 2 x 2\\s+origin 0 to destination 0: 8245 m, 743 s\\s+origin 0 to destination 1: 130630 m, 11768 s\\s+"
                     + "origin 1 to destination 0: 19068 m, 1718 s\\s+origin 1 to destination 1: 103871 m, 9358 s", output);
             }
+            Assert.Contains("GetToken: the stored token is used", RunExample(exe));
         }
 
         [Fact]

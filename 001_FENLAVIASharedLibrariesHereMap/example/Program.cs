@@ -26,10 +26,10 @@ namespace FENLAVIA.SharedLibraries.HereMap.Example
         public static void Main()
         {
             GeoLocation geoLocation = new GeoLocation();
-            foreach (WayPoint point in new[] { new WayPoint { lat = 25.2048f, lng = 55.2708f }, new WayPoint { lat = 24.4539f, lng = 54.3773f } })
+            foreach (WayPoint point in new[] { new WayPoint { lat = 25.2048f, lng = 55.2708f }, new WayPoint { lat = 24.2075f, lng = 55.7447f } })
             {
                 GeoAddress address = geoLocation.GetLocation(point.lat, point.lng).Result;
-                Console.WriteLine("GetLocation({0}, {1}): {2} ({3}, {4})", point.lat, point.lng, address.LocationAddress, address.City, address.CountryCode);
+                Console.WriteLine("GetLocation({0}, {1}): {2} ({3}, {4}, {5})", point.lat, point.lng, address.LocationAddress, address.City, address.State, address.CountryCode);
             }
 
             MatrixRequest request = Request;

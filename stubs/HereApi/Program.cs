@@ -52,7 +52,7 @@ app.MapGet("/v1/discover", (HttpRequest request) =>
         return Error(400, "Illegal input for parameter 'at'");
     }
     Place nearest = places.OrderBy(p => Geo.Distance(lat, lng, p.Lat, p.Lng)).First();
-    var address = new { label = nearest.Label, countryCode = "ARE", countryName = "United Arab Emirates", county = nearest.County, city = nearest.City, district = nearest.District };
+    var address = new { label = nearest.Label, countryCode = "ARE", countryName = "United Arab Emirates", state = nearest.State, county = nearest.County, city = nearest.City, district = nearest.District };
     return Results.Json(new { items = new[] { new { title = nearest.Label, position = new { lat = nearest.Lat, lng = nearest.Lng }, address } } });
 });
 
@@ -126,7 +126,7 @@ app.MapPost("/oauth2/token", async (HttpRequest request) =>
 
 app.Run();
 
-record Place(double Lat, double Lng, string Label, string City, string County, string District);
+record Place(double Lat, double Lng, string Label, string City, string State, string County, string District);
 
 static class Geo
 {

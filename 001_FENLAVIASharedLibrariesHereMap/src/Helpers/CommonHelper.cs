@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Globalization;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -27,6 +28,17 @@ namespace FENLAVIA.SharedLibraries.HereMap.Helpers
         /// Holds the last access token that OAuthToken.GetToken stored.
         /// </summary>
         public static string BearerToken { get { return ConfigurationManager.AppSettings["HereMap.Token"]; } }
+        /// <summary>
+        /// When the stored token expires, in UTC; DateTime.MinValue when no expiry is stored.
+        /// </summary>
+        public static DateTime BearerTokenExpiry
+        {
+            get
+            {
+                DateTime expiry;
+                return DateTime.TryParse(ConfigurationManager.AppSettings["HereMap.TokenExpiry"], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out expiry) ? expiry : DateTime.MinValue;
+            }
+        }
         public static string MatrixRoutingUrl { get { return ConfigurationManager.AppSettings["HereMap.MatrixRoutingUrl"]; } }
         public static string GeocodingDiscoverUrl { get { return ConfigurationManager.AppSettings["HereMap.Geocoding.DiscoverUrl"]; } }
         public static string MatrixRoutingStatusUrl { get { return ConfigurationManager.AppSettings["HereMap.MatrixRoutingStatusUrl"]; } }

@@ -46,7 +46,7 @@ namespace FENLAVIA.SharedLibraries.HereMap.Helpers
                         CountryCode = response.items[0].address.countryCode,
                         CountryName = response.items[0].address.countryName,
                         City = response.items[0].address.city,
-                        State = response.items[0].address.county,
+                        State = response.items[0].address.state,
                         LocationAddress = response.items[0].address.label,
                     };
             }

@@ -2,6 +2,7 @@ using FENLAVIA.SharedLibraries.HereMap.Models;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
@@ -52,9 +53,9 @@ namespace FENLAVIA.SharedLibraries.HereMap.Helpers
             {
                 throw new Exception("OAuthUrl is required.");
             }
-            // Once a token is stored in configuration this returns null and requests no new one,
-            // so a token that has expired keeps being reused.
-            if (!string.IsNullOrEmpty(CommonHelper.BearerToken))
+            // While the token stored in configuration has not expired this returns null and
+            // requests no new one.
+            if (!string.IsNullOrEmpty(CommonHelper.BearerToken) && CommonHelper.BearerTokenExpiry > DateTime.UtcNow)
             {
                 return null;
             }
@@ -86,10 +87,13 @@ namespace FENLAVIA.SharedLibraries.HereMap.Helpers
                 var response = await httpClient.PostAsync(OAuthUrl, new StringContent(string.Format("grant_type={0}",
                   Uri.EscapeDataString("client_credentials")), Encoding.UTF8, "application/x-www-form-urlencoded"));
                 var responseString = await response.Content.ReadAsStringAsync();
-                // An error reply with no access_token stores null, and a null Token throws on the
-                // next line.
+                if (!response.IsSuccessStatusCode)
+                {
+                    throw new Exception("Token request failed with status " + (int)response.StatusCode + ".");
+                }
                 Token = JsonConvert.DeserializeObject<TokenResponse>(responseString);
                 UpdateConfigurationSettings.AddUpdateAppSettings("HereMap.Token", Token.access_token);
+                UpdateConfigurationSettings.AddUpdateAppSettings("HereMap.TokenExpiry", DateTime.UtcNow.AddSeconds(Token.expires_in).ToString("o", CultureInfo.InvariantCulture));
             }
             return Token;
         }

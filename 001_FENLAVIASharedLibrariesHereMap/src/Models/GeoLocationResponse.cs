@@ -20,8 +20,9 @@ namespace FENLAVIA.SharedLibraries.HereMap.Models
         public string countryCode { get; set; }
         public string countryName { get; set; }
         /// <summary>
-        /// County is what GeoLocation maps into GeoAddress.State.
+        /// State is what GeoLocation maps into GeoAddress.State.
         /// </summary>
+        public string state { get; set; }
         public string county { get; set; }
         public string city { get; set; }
         public string district { get; set; }

@@ -1,7 +1,8 @@
 namespace FENLAVIA.SharedLibraries.HereMap.Models
 {
     /// <summary>
-    /// Field names match the token endpoint's JSON; expires_in is read but never checked here.
+    /// Field names match the token endpoint's JSON; GetToken stores expires_in as the token's
+    /// expiry.
     /// </summary>
     public class TokenResponse
     {
