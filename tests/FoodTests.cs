@@ -8,12 +8,12 @@ namespace VelsaLia.Tests
     /// </summary>
     public class FoodTests
     {
-        private static System.Xml.Linq.XDocument FoodShipment(string orderNumber, string restaurantCode, string latitude, string longitude, string preferredTime = "")
+        private static System.Xml.Linq.XDocument FoodShipment(string orderNumber, string restaurantCode, string latitude, string longitude, string preferredTime = "", string customerName = "Hamad")
         {
             return Soap.Call("FoodService", "FoodShipment", "<foodShipmentOrderRequestData><OrderNumber>" + orderNumber + "</OrderNumber>"
                 + "<RestaurantCode>" + restaurantCode + "</RestaurantCode><RestaurantName>Shawarma House</RestaurantName><RestaurantCity>DXB</RestaurantCity>"
                 + "<RestaurantLocationLatitude>" + latitude + "</RestaurantLocationLatitude><RestaurantLocationLongitude>" + longitude + "</RestaurantLocationLongitude>"
-                + "<CustomerName>Hamad</CustomerName><CustomerAddress>Tower 3</CustomerAddress><CustomerCity>DXB</CustomerCity><Mode>COD</Mode><CTSValue>42.5</CTSValue>"
+                + "<CustomerName>" + customerName + "</CustomerName><CustomerAddress>Tower 3</CustomerAddress><CustomerCity>DXB</CustomerCity><Mode>COD</Mode><CTSValue>42.5</CTSValue>"
                 + "<CustomerLocationLatitude>25.21</CustomerLocationLatitude><CustomerLocationLongitude>55.28</CustomerLocationLongitude>"
                 + "<PreferredDeliveryDateTime>" + preferredTime + "</PreferredDeliveryDateTime>"
                 + "<AdditionalInfos><AdditionalInfo><Name>Cutlery</Name><Value>No</Value></AdditionalInfo></AdditionalInfos></foodShipmentOrderRequestData>");
@@ -41,11 +41,12 @@ namespace VelsaLia.Tests
         }
 
         [Theory]
-        [InlineData("", "", "ERRB0101")]
-        [InlineData("R-1", "next tuesday-ish", "ERRB0105")]
-        public void FoodShipmentChecksRestaurantAndPreferredTime(string restaurantCode, string preferredTime, string errorCode)
+        [InlineData("", "", "Hamad", "ERRB0101")]
+        [InlineData("R-1", "next tuesday-ish", "Hamad", "ERRB0105")]
+        [InlineData("R-1", "2026-12-24T19:00:00", "", "ERRB0106")]
+        public void FoodShipmentChecksRestaurantPreferredTimeAndCustomer(string restaurantCode, string preferredTime, string customerName, string errorCode)
         {
-            var reply = FoodShipment(Soap.Unique("FOOD"), restaurantCode, "25.27", "55.30", preferredTime);
+            var reply = FoodShipment(Soap.Unique("FOOD"), restaurantCode, "25.27", "55.30", preferredTime, customerName);
             Assert.Equal("FAILURE", reply.Value("Status"));
             Assert.Equal(errorCode, reply.Value("ErrorCode"));
         }

@@ -76,10 +76,28 @@ namespace VelsaLia.Tests
             Assert.Equal(new[,] { { 1, 2, 3 }, { 4, 0, 0 } }, matrix.travelTimes2D);
         }
 
+        /// <summary>
+        /// How many times the application's log files hold the interface password.
+        /// </summary>
+        private static int PasswordsInLog()
+        {
+            string folder = Path.GetFullPath(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "../../../../002_ElraRen/src/VelsaLia/Logs"));
+            int count = 0;
+            foreach (string file in Directory.Exists(folder) ? Directory.GetFiles(folder, "*.log") : new string[0])
+            {
+                using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                {
+                    count += Regex.Matches(reader.ReadToEnd(), Regex.Escape(Soap.InterfacePassword)).Count;
+                }
+            }
+            return count;
+        }
+
         [Fact]
         public void DriverEligibilityNamesTheNearestDriverForEachItem()
         {
             string basketItem = Soap.Unique("BI");
+            int passwordsLogged = PasswordsInLog();
             var reply = DriverEligibility("EXPRESS", "25.2048", "55.2708",
                 LineItem("1", "PHONE-1", "25.2680", "55.3100", basketItem), LineItem("2", "CASE-2", "25.0800", "55.1400", basketItem + "-2"));
             Assert.Equal("SUCCESS", reply.Part("Body").Value("Status"));
@@ -87,6 +105,16 @@ namespace VelsaLia.Tests
             Assert.Equal("10|rider.deira", Soap.Scalar("SELECT count(*) || '|' || max(r.agent_name) FROM driver_eligibility_matrix m "
                 + "JOIN driver_eligibility_item_result r ON r.response_uno = m.response_uno AND r.basket_item_id = m.basket_item_id WHERE m.basket_item_id = :'v0';", basketItem));
             Assert.Equal("Downtown Dubai, Dubai, United Arab Emirates", Soap.Scalar("SELECT delivery_location_name FROM driver_eligibility_request WHERE strpos(xml_data, :'v0') > 0;", basketItem));
+            Assert.Equal(passwordsLogged, PasswordsInLog());
+        }
+
+        [Fact]
+        public void DriverEligibilityGivesEachItemItsOwnPickup()
+        {
+            var reply = DriverEligibility("EXPRESS", "25.2048", "55.2708", LineItem("1", "PHONE-6", "25.2680", "55.3100", "BI-6"),
+                LineItem("2", "PHONE-6", "25.0800", "55.1400", "BI-7"), LineItem("3", "CASE-8", "25.2230", "55.2960", "BI-8"));
+            Assert.Equal("SUCCESS", reply.Part("Body").Value("Status"));
+            Assert.Equal(new[] { "PHONE-6:Yes:rider.deira", "PHONE-6:Yes:rider.marina", "CASE-8:Yes:rider.karama" }, Results(reply));
         }
 
         [Fact]

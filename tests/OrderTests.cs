@@ -47,13 +47,14 @@ namespace VelsaLia.Tests
         }
 
         [Theory]
-        [InlineData("LON", "ORD", "ERRB0101")]
-        [InlineData("DXB", "", "ERRB0112")]
-        public void ShipmentOrderChecksCityAndOrderNumber(string city, string prefix, string errorCode)
+        [InlineData("LON", "ORD", "A", "ERRB0101")]
+        [InlineData("DXB", "", "A", "ERRB0112")]
+        [InlineData("DXB", "ORD", "", "ERRB0113")]
+        public void ShipmentOrderChecksCityOrderNumberAndCustomer(string city, string prefix, string customerName, string errorCode)
         {
             string orderNumber = prefix.Length == 0 ? "" : Soap.Unique(prefix);
-            var reply = Soap.Call("Operation", "ShipmentOrder", "<shipmentOrderRequestData><OrderNumber>" + orderNumber + "</OrderNumber><CustomerName>A</CustomerName>"
-                + "<City>" + city + "</City><OrderType>NEW</OrderType></shipmentOrderRequestData>");
+            var reply = Soap.Call("Operation", "ShipmentOrder", "<shipmentOrderRequestData><OrderNumber>" + orderNumber + "</OrderNumber><CustomerName>" + customerName + "</CustomerName>"
+                + "<City>" + city + "</City><OrderType>NEW</OrderType><PreferredDeliveryDateTime>2026-12-24T19:00:00</PreferredDeliveryDateTime></shipmentOrderRequestData>");
             Assert.Equal("FAILURE", reply.Value("Status"));
             Assert.Equal(errorCode, reply.Value("ErrorCode"));
         }

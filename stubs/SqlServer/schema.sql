@@ -611,6 +611,8 @@ CREATE FUNCTION spinfgetdrivereligibilityfordtls(requestedsystem text, transacti
 RETURNS SETOF refcursor LANGUAGE plpgsql AS $fn$
 DECLARE request bigint; drivers refcursor; limits refcursor;
 BEGIN
+    -- XMLData is an xml parameter: text that is not well-formed XML is refused.
+    PERFORM xmldata::xml;
     INSERT INTO driver_eligibility_request (company_uno, requested_system, transaction_id, retry_limit, requested_date, delivery_latitude,
         delivery_longitude, channel_name, basket_id, xml_data, delivery_location_name, delivery_emirate_name)
     VALUES (companyuno, requestedsystem, transactionid, retrylimit, requesteddate, deliverylatitude, deliverylongitude, channelname,

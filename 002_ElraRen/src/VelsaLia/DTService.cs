@@ -6,6 +6,7 @@ using System.Data;
 using System.Linq;
 using System.Web;
 using System.Web.Services;
+using System.Web.Services.Protocols;
 using System.Configuration;
 using System.Transactions;
 
@@ -62,6 +63,7 @@ namespace VelsaLia
             catch (Exception ex)
             {
                 g_ErrorMessage = g_Common.GetUserException(ex.Message);
+                throw new SoapException(g_ErrorMessage, SoapException.ServerFaultCode);
             }
             return lstShipmentConfirmationResponse;
         }

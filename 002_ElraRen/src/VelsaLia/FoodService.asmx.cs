@@ -122,11 +122,14 @@ namespace VelsaLia
                 // Each additional info becomes one self-closing element. SecurityElement.Escape
                 // turns quotes, ampersands and angle brackets into entities, so a value like a'b
                 // cannot end the attribute early and break the XML sent as @XMLData.
-                foreach (var info in foodShipmentOrderRequestData.AdditionalInfos)
+                if (foodShipmentOrderRequestData.AdditionalInfos != null)
                 {
-                    strBuilderResult.Append("<AdditionalInfos Name='" + SecurityElement.Escape(info.Name) + "'");
-                    strBuilderResult.Append(" Value='" + SecurityElement.Escape(Convert.ToString(info.Value)) + "'");
-                    strBuilderResult.Append(" />");
+                    foreach (var info in foodShipmentOrderRequestData.AdditionalInfos)
+                    {
+                        strBuilderResult.Append("<AdditionalInfos Name='" + SecurityElement.Escape(info.Name) + "'");
+                        strBuilderResult.Append(" Value='" + SecurityElement.Escape(Convert.ToString(info.Value)) + "'");
+                        strBuilderResult.Append(" />");
+                    }
                 }
                 // The OrderInformation element is written only when SourceSystem has text. An
                 // empty source system leaves just the AdditionalInfos elements inside Root.
@@ -532,40 +535,35 @@ namespace VelsaLia
             {
                 SetResposeData(response, CONST_strFailed, "ERRB0104", "Order Number is Required"); return;
             }
-            // When a preferred delivery time is sent, only its format is checked here. Customer
-            // name, additional info names, address, city, payment mode and coordinates are checked
-            // only when that time is empty.
+            // A preferred delivery time, when sent, must be a date; the checks after it apply
+            // either way.
             if (!String.IsNullOrEmpty(foodShipmentOrderRequestData.PreferredDeliveryDateTime))
             {
                 DateTime result1;
                 if (!DateTime.TryParse(foodShipmentOrderRequestData.PreferredDeliveryDateTime, out result1))
                 { SetResposeData(response, CONST_strFailed, "ERRB0105", "In-Valid Preferred Delivery Time"); return; }
             }
-            else
+            if (string.IsNullOrEmpty(foodShipmentOrderRequestData.CustomerName))
+            { SetResposeData(response, CONST_strFailed, "ERRB0106", "Customer Name is Required"); return; }
+            if (foodShipmentOrderRequestData.AdditionalInfos != null && foodShipmentOrderRequestData.AdditionalInfos.Count > 0)
             {
-                if (string.IsNullOrEmpty(foodShipmentOrderRequestData.CustomerName))
-                { SetResposeData(response, CONST_strFailed, "ERRB0106", "Customer Name is Required"); return; }
-                if (foodShipmentOrderRequestData.AdditionalInfos != null && foodShipmentOrderRequestData.AdditionalInfos.Count > 0)
-                {
-                    // If any additional info has an empty name, the request is rejected with
-                    // ERRB0107.
-                    if (foodShipmentOrderRequestData.AdditionalInfos.Where(x => string.IsNullOrEmpty(x.Name)).Count() > 0)
-                    { SetResposeData(response, CONST_strFailed, "ERRB0107", "Names details is required"); return; }
-                }
-                if (string.IsNullOrEmpty(foodShipmentOrderRequestData.CustomerAddress))
-                { SetResposeData(response, CONST_strFailed, "ERRB0114", "Customer Address is required"); return; }
-                if (string.IsNullOrEmpty(foodShipmentOrderRequestData.CustomerCity))
-                { SetResposeData(response, CONST_strFailed, "ERRB0115", "Customer City is required"); return; }
-                if (string.IsNullOrEmpty(foodShipmentOrderRequestData.Mode))
-                { SetResposeData(response, CONST_strFailed, "ERRB0116", "Payment Mode is required"); return; }
-                // The coordinate is turned into a string and parsed back, so a null coordinate,
-                // which converts to an empty string, fails with ERRB0117.
-                if (!double.TryParse(Convert.ToString(foodShipmentOrderRequestData.CustomerLocationLatitude), out result))
-                { SetResposeData(response, CONST_strFailed, "ERRB0117", "Customer Location Latitude is required"); return; }
-                if (!double.TryParse(Convert.ToString(foodShipmentOrderRequestData.CustomerLocationLongitude), out result))
-                { SetResposeData(response, CONST_strFailed, "ERRB0118", "Customer Location Longitude is required"); return; }
-            
+                // If any additional info has an empty name, the request is rejected with
+                // ERRB0107.
+                if (foodShipmentOrderRequestData.AdditionalInfos.Where(x => string.IsNullOrEmpty(x.Name)).Count() > 0)
+                { SetResposeData(response, CONST_strFailed, "ERRB0107", "Names details is required"); return; }
             }
+            if (string.IsNullOrEmpty(foodShipmentOrderRequestData.CustomerAddress))
+            { SetResposeData(response, CONST_strFailed, "ERRB0114", "Customer Address is required"); return; }
+            if (string.IsNullOrEmpty(foodShipmentOrderRequestData.CustomerCity))
+            { SetResposeData(response, CONST_strFailed, "ERRB0115", "Customer City is required"); return; }
+            if (string.IsNullOrEmpty(foodShipmentOrderRequestData.Mode))
+            { SetResposeData(response, CONST_strFailed, "ERRB0116", "Payment Mode is required"); return; }
+            // The coordinate is turned into a string and parsed back, so a null coordinate,
+            // which converts to an empty string, fails with ERRB0117.
+            if (!double.TryParse(Convert.ToString(foodShipmentOrderRequestData.CustomerLocationLatitude), out result))
+            { SetResposeData(response, CONST_strFailed, "ERRB0117", "Customer Location Latitude is required"); return; }
+            if (!double.TryParse(Convert.ToString(foodShipmentOrderRequestData.CustomerLocationLongitude), out result))
+            { SetResposeData(response, CONST_strFailed, "ERRB0118", "Customer Location Longitude is required"); return; }
         }
 
         /// <summary>
@@ -595,8 +593,7 @@ namespace VelsaLia
             {
                 SetResposeData(response, CONST_strFailed, "ERRB0004", "Rating is Required."); return;
             }
-            // Only negative ratings are rejected here. Zero and values above five pass this check.
-            if (driverRatingRequestData.Rating < 0)
+            if (driverRatingRequestData.Rating < 1 || driverRatingRequestData.Rating > 5)
             {
                 SetResposeData(response, CONST_strFailed, "ERRB0005", "Rating must be between (1-5)."); return;
             }

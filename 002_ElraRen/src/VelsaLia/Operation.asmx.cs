@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using System.Security;
 using System.Text;
@@ -163,8 +164,6 @@ namespace VelsaLia
                 g_Common.LogData(SLogDetails);
                 ShipmentOrderResponseHeader.TransactionID = RequestHeader.TransactionID;
                 ShipmentOrderResponseHeader.OrderNumber = shipmentOrderRequestData.OrderNumber;
-                // Because this is an else-if chain, only the first branch that matches is
-                // evaluated.
                 if (string.IsNullOrEmpty(shipmentOrderRequestData.OrderNumber))
                 {
                     response.Status = CONST_strFailed;
@@ -190,7 +189,7 @@ namespace VelsaLia
                     }
 
                 }
-                else if (String.IsNullOrEmpty(shipmentOrderRequestData.CustomerName))
+                if (String.IsNullOrEmpty(shipmentOrderRequestData.CustomerName))
                 {
                     response.Status = CONST_strFailed;
                     response.ErrorCode = "ERRB0113";
@@ -199,7 +198,7 @@ namespace VelsaLia
                 }
                 // Values go into XML attributes through SecurityElement.Escape, so quotes,
                 // ampersands and angle brackets cannot break the markup. Numeric attributes are
-                // produced by GConvert and are not escaped.
+                // produced by GConvert in the invariant culture and are not escaped.
                 StringBuilder xmlOrderDetails = new StringBuilder();
                 xmlOrderDetails.Append("<Root>");
                 foreach (var row in shipmentOrderRequestData.LineItems)
@@ -207,10 +206,14 @@ namespace VelsaLia
                     if (!string.IsNullOrEmpty(row.PreOrderLaunchDatetime))
                     {
                         DateTime tmpReturnDatetime;
-                        // The result of TryParse is not checked. An unparsable value becomes
-                        // DateTime.MinValue, and the date is written back in the current culture's
-                        // text form.
-                        DateTime.TryParse(row.PreOrderLaunchDatetime, out tmpReturnDatetime);
+                        // A parsed date is written back in the current culture's text form.
+                        if (!DateTime.TryParse(row.PreOrderLaunchDatetime, out tmpReturnDatetime))
+                        {
+                            response.Status = CONST_strFailed;
+                            response.ErrorCode = "ERRB0120";
+                            response.ErrorDescription = "In-Valid Pre Order Launch Datetime";
+                            return response;
+                        }
                         row.PreOrderLaunchDatetime = Convert.ToString(tmpReturnDatetime);
                     }
                     // LineNumber is required only when TONumber is not exactly the empty string.
@@ -224,7 +227,7 @@ namespace VelsaLia
                     xmlOrderDetails.Append("<OrderItemDetails LineNumber='" + SecurityElement.Escape(row.LineNumber) + "'");
                     xmlOrderDetails.Append(" QuantityOrdered='" + GConvert.ToInt32(row.QuantityOrdered) + "'");
                     xmlOrderDetails.Append(" SIC='" + SecurityElement.Escape(row.SIC) + "'");
-                    xmlOrderDetails.Append(" UnitCost='" + GConvert.ToDecimal(row.UnitCost) + "'");
+                    xmlOrderDetails.Append(" UnitCost='" + GConvert.ToDecimal(row.UnitCost).ToString(CultureInfo.InvariantCulture) + "'");
                     xmlOrderDetails.Append(" SourceStoreCode='" + SecurityElement.Escape(row.SourceStoreCode) + "'");
                     xmlOrderDetails.Append(" DestinationStoreCode='" + SecurityElement.Escape(row.DestinationStoreCode) + "'");
                     xmlOrderDetails.Append(" TONumber='" + SecurityElement.Escape(row.TONumber) + "'");
@@ -696,6 +699,8 @@ namespace VelsaLia
             {
                 response.Status = CONST_strFailed;
                 g_ErrorMessage = g_Common.GetUserException(ex.Message);
+                response.ErrorCode = "ERRB0110";
+                response.ErrorDescription = g_ErrorMessage;
             }
             return response;
         }
@@ -1184,9 +1189,9 @@ namespace VelsaLia
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                g_ErrorMessage = g_Common.GetUserException(g_ErrorMessage);
+                g_ErrorMessage = g_Common.GetUserException(ex.Message);
                 response.Status = CONST_strFailed;
                 response.ErrorCode = errorCode;
                 response.ErrorDescription = g_ErrorMessage;
@@ -1500,7 +1505,7 @@ namespace VelsaLia
             List<DriverEligibilityStatusResult> listDriverEligibilitySatus = new List<DriverEligibilityStatusResult>();
             g_CompanyUno = Common.CompanyUno;
             g_Common.LogData("Express Eligibility-Start", "");
-            string _requestAuthHeader = g_Common.GetJsonFromObject(authHeader);
+            string _requestAuthHeader = g_Common.GetJsonFromObject(new { authHeader.InterfaceUniqueId, authHeader.InterfaceUserName });
             g_Common.LogData("Express Eligibility-Request Header", _requestAuthHeader);
             _requestAuthHeader = g_Common.GetJsonFromObject(RequestHeader);
             g_Common.LogData("Express Eligibility-Request Header", _requestAuthHeader);
@@ -1594,10 +1599,10 @@ namespace VelsaLia
                         xmlOrderDetails.Append(" ItemType='" + SecurityElement.Escape(lineItemRowsRow.ItemType) + "'");
                         xmlOrderDetails.Append(" BasketItemID='" + SecurityElement.Escape(lineItemRowsRow.BasketItemID) + "'");
                         xmlOrderDetails.Append(" ItemSKU='" + SecurityElement.Escape(lineItemRowsRow.ItemSKU) + "'");
-                        xmlOrderDetails.Append(" PickupLocationLatitude='" + Convert.ToDouble(lineItemRowsRow.PickupLocationLatitude) + "'");
-                        xmlOrderDetails.Append(" PickupLocationLongitude='" + Convert.ToDouble(lineItemRowsRow.PickupLocationLongitude) + "'");
-                        xmlOrderDetails.Append(" PickupLocationName='" + Convert.ToString(pickuplocation[0]) + "'");
-                        xmlOrderDetails.Append(" PickupEmirateName='" + Convert.ToString(pickuplocation[1]) + "'");
+                        xmlOrderDetails.Append(" PickupLocationLatitude='" + Convert.ToDouble(lineItemRowsRow.PickupLocationLatitude).ToString(CultureInfo.InvariantCulture) + "'");
+                        xmlOrderDetails.Append(" PickupLocationLongitude='" + Convert.ToDouble(lineItemRowsRow.PickupLocationLongitude).ToString(CultureInfo.InvariantCulture) + "'");
+                        xmlOrderDetails.Append(" PickupLocationName='" + SecurityElement.Escape(Convert.ToString(pickuplocation[0])) + "'");
+                        xmlOrderDetails.Append(" PickupEmirateName='" + SecurityElement.Escape(Convert.ToString(pickuplocation[1])) + "'");
                         xmlOrderDetails.Append(" />");
                     }
                 }
@@ -2036,6 +2041,7 @@ namespace VelsaLia
         /// </summary>
         private void FoodShipmentValidate(FoodShipmentOrderRequestData foodShipmentOrderRequestData, FoodShipmentResponseData response)
         {
+            DateTime valPreferredDeliveryDateTime;
             if (String.IsNullOrEmpty(RequestHeader.RequestedSystem))
             {
                 SetResposeData(response, CONST_strFailed, "ERRB0001", "RequestedSystem Name is Required");
@@ -2052,13 +2058,10 @@ namespace VelsaLia
             {
                 SetResposeData(response, CONST_strFailed, "ERRB0112", "Order Number is Required");
             }
-            else if (!String.IsNullOrEmpty(foodShipmentOrderRequestData.PreferredDeliveryDateTime))
+            else if (!String.IsNullOrEmpty(foodShipmentOrderRequestData.PreferredDeliveryDateTime)
+                     && !DateTime.TryParse(foodShipmentOrderRequestData.PreferredDeliveryDateTime, out valPreferredDeliveryDateTime))
             {
-                DateTime valPreferredDeliveryDateTime;
-                if (!DateTime.TryParse(foodShipmentOrderRequestData.PreferredDeliveryDateTime, out valPreferredDeliveryDateTime))
-                {
-                    SetResposeData(response, CONST_strFailed, "ERRB0120", "In-Valid Preferred Delivery Time");
-                }
+                SetResposeData(response, CONST_strFailed, "ERRB0120", "In-Valid Preferred Delivery Time");
             }
             else if (String.IsNullOrEmpty(foodShipmentOrderRequestData.CustomerName))
             {

@@ -26,6 +26,7 @@ namespace DTProductASMXService.DataAccess
                 string sMethodName = "Common Dataset" + spname;
                 string sErrMsg = ex.Message;
                 g_Logger.LogException(sMethodName, sErrMsg);
+                throw;
             }
             return ds;
         }
@@ -40,6 +41,7 @@ namespace DTProductASMXService.DataAccess
                 string sMethodName = "Common Dataset" + spname;
                 string sErrMsg = ex.Message;
                 g_Logger.LogException(sMethodName, sErrMsg);
+                throw;
             }
         }
     }

@@ -29,6 +29,12 @@ namespace DTProductASMXService.GeneralClasses
                     if (check is AuthHeader)
                     {
                         AuthHeader header = (AuthHeader)check;
+                        DataSet dsExternalInterfaceDetails = new DataAccess.DataAccess().GetDataInDataset("SpValidateExternalInterfaceDetails", header.InterfaceUniqueId, header.InterfaceUserName, header.InterfacePassword);
+                        if (dsExternalInterfaceDetails.Tables.Count > 0 && dsExternalInterfaceDetails.Tables[0].Rows.Count > 0)
+                        {
+                            Common.CompanyUno = Convert.ToInt32(dsExternalInterfaceDetails.Tables[0].Rows[0]["CompanyUno"]);
+                            return;
+                        }
                         break;
                     }
                 }

@@ -16,6 +16,7 @@ using System.Security;
 using System.Transactions;
 using Newtonsoft.Json;
 using System.Linq;
+using System.Globalization;
 
 namespace ElraRen.GeneralClasses
 {
@@ -59,12 +60,12 @@ namespace ElraRen.GeneralClasses
             string ipAddress = string.Empty;
             try
             {
-                request = (HttpRequestMessage)HttpContext.Current.Items["MS_HttpRequestMessage"];
-                if (request.Properties.ContainsKey("MS_HttpContext"))
+                request = request ?? (HttpRequestMessage)HttpContext.Current.Items["MS_HttpRequestMessage"];
+                if (request != null && request.Properties.ContainsKey("MS_HttpContext"))
                 {
                     ipAddress = ((HttpContextWrapper)request.Properties["MS_HttpContext"]).Request.UserHostAddress;
                 }
-                else if (request.Properties.ContainsKey(RemoteEndpointMessageProperty.Name))
+                else if (request != null && request.Properties.ContainsKey(RemoteEndpointMessageProperty.Name))
                 {
                     ipAddress = ((RemoteEndpointMessageProperty)request.Properties[RemoteEndpointMessageProperty.Name]).Address;
                 }
@@ -386,7 +387,7 @@ namespace ElraRen.GeneralClasses
         /// <summary>
         /// Sends all rows and item results as one XML document to the stored procedure. It returns
         /// true only when the procedure reports a positive out parameter. Any exception is
-        /// swallowed and gives false.
+        /// logged and gives false.
         /// </summary>
         public bool UpdateDriverRecord(List<DriverTimeDistanceMatrix> _lstDriverTimeDistanceMatrix, string g_CnnString, List<DriverEligibilityStatusResult> driverEligibilityStatusResult)
         {
@@ -400,8 +401,8 @@ namespace ElraRen.GeneralClasses
                 foreach (var _driverTimeDistanceMatrix in _lstDriverTimeDistanceMatrix)
                 {
                     // Text attributes pass through SecurityElement.Escape so quotes and angle
-                    // brackets cannot break the XML. Numeric and boolean values are written with
-                    // the current culture's formatting.
+                    // brackets cannot break the XML. Numeric values are written in the invariant
+                    // culture, so the decimal separator is always a dot.
                     objStringBuilder.Append("<DriverItemsTimeDistanceMatrix " +
                        " DriverEligibilityRequestUno ='" + Convert.ToInt32(_driverTimeDistanceMatrix.DriverEligibilityRequestUno) + "'");
                     objStringBuilder.Append(" DriverUno='" + Convert.ToInt32(_driverTimeDistanceMatrix.DriverUno) + "'");
@@ -409,14 +410,14 @@ namespace ElraRen.GeneralClasses
                     objStringBuilder.Append(" ItemSKU ='" + SecurityElement.Escape(Convert.ToString(_driverTimeDistanceMatrix.ItemSKU)) + "'");
                     objStringBuilder.Append(" ItemLineNo='" + SecurityElement.Escape(Convert.ToString(_driverTimeDistanceMatrix.ItemLineNo)) + "'");
                     objStringBuilder.Append(" BasketItemID='" + SecurityElement.Escape(Convert.ToString(_driverTimeDistanceMatrix.BasketItemID)) + "'");
-                    objStringBuilder.Append(" DriverVehicleLat='" + Convert.ToDouble(_driverTimeDistanceMatrix.DriverVehicleLat) + "'");
-                    objStringBuilder.Append(" DriverVehicleLong='" + Convert.ToDouble(_driverTimeDistanceMatrix.DriverVehicleLong) + "'");
-                    objStringBuilder.Append(" ItemPickUpLocationLat='" + Convert.ToDouble(_driverTimeDistanceMatrix.ItemPickUpLocationLat) + "'");
-                    objStringBuilder.Append(" ItemPickUpLocationLong='" + Convert.ToDouble(_driverTimeDistanceMatrix.ItemPickUpLocationLong) + "'");
-                    objStringBuilder.Append(" DeliveryLocationLat='" + Convert.ToDouble(_driverTimeDistanceMatrix.DeliveryLocationLat) + "'");
-                    objStringBuilder.Append(" DeliveryLocationLong='" + Convert.ToDouble(_driverTimeDistanceMatrix.DeliveryLocationLong) + "'");
-                    objStringBuilder.Append(" DriverTotalDistanceToTravel='" + Convert.ToDouble(_driverTimeDistanceMatrix.DriverTotalDistanceToTravel) + "'");
-                    objStringBuilder.Append(" DriverTotalTimeToTravel='" + Convert.ToDouble(_driverTimeDistanceMatrix.DriverTotalTimeToTravel) + "'");
+                    objStringBuilder.Append(" DriverVehicleLat='" + Convert.ToDouble(_driverTimeDistanceMatrix.DriverVehicleLat).ToString(CultureInfo.InvariantCulture) + "'");
+                    objStringBuilder.Append(" DriverVehicleLong='" + Convert.ToDouble(_driverTimeDistanceMatrix.DriverVehicleLong).ToString(CultureInfo.InvariantCulture) + "'");
+                    objStringBuilder.Append(" ItemPickUpLocationLat='" + Convert.ToDouble(_driverTimeDistanceMatrix.ItemPickUpLocationLat).ToString(CultureInfo.InvariantCulture) + "'");
+                    objStringBuilder.Append(" ItemPickUpLocationLong='" + Convert.ToDouble(_driverTimeDistanceMatrix.ItemPickUpLocationLong).ToString(CultureInfo.InvariantCulture) + "'");
+                    objStringBuilder.Append(" DeliveryLocationLat='" + Convert.ToDouble(_driverTimeDistanceMatrix.DeliveryLocationLat).ToString(CultureInfo.InvariantCulture) + "'");
+                    objStringBuilder.Append(" DeliveryLocationLong='" + Convert.ToDouble(_driverTimeDistanceMatrix.DeliveryLocationLong).ToString(CultureInfo.InvariantCulture) + "'");
+                    objStringBuilder.Append(" DriverTotalDistanceToTravel='" + Convert.ToDouble(_driverTimeDistanceMatrix.DriverTotalDistanceToTravel).ToString(CultureInfo.InvariantCulture) + "'");
+                    objStringBuilder.Append(" DriverTotalTimeToTravel='" + Convert.ToDouble(_driverTimeDistanceMatrix.DriverTotalTimeToTravel).ToString(CultureInfo.InvariantCulture) + "'");
                     objStringBuilder.Append(" IsEstimatedDistanceEligible='" + Convert.ToBoolean(_driverTimeDistanceMatrix.IsEstimatedDistanceEligible).ToString() + "'");
                     objStringBuilder.Append(" IsEstimatedDeliveryTimeEligible='" + Convert.ToBoolean(_driverTimeDistanceMatrix.IsEstimatedDeliveryTimeEligible).ToString() + "'");
                     objStringBuilder.Append(" />");
@@ -480,6 +481,7 @@ namespace ElraRen.GeneralClasses
             }
             catch (Exception ex)
             {
+                LogException("Express Delivery", ex);
             }
             if (_retval < 1)
             {
@@ -608,9 +610,8 @@ namespace ElraRen.GeneralClasses
 
         /// <summary>
         /// Total distance is driver to pickup plus pickup to the delivery address. For example,
-        /// 1200 plus 800 gives 2000. DestinationId is clamped to the last pickup index, because the
-        /// pickup list can hold fewer entries than there are line items. Later items then reuse the
-        /// last pickup column and row.
+        /// 1200 plus 800 gives 2000. DestinationId is clamped to the last pickup index; the pickup
+        /// list holds one entry for each line item, so the clamp leaves every index as it is.
         /// </summary>
         private double GetValueFrom2DArrayDistance(int[,] resultDriverToPickUpLocation,
                                            int[,] resultPickUpLocationDelivery,
@@ -746,9 +747,8 @@ namespace ElraRen.GeneralClasses
         }
 
         /// <summary>
-        /// A pickup entry is added only while the list holds no two entries with the same SKU. Once
-        /// a duplicate SKU pair has been added, every later line item is skipped. The list order
-        /// follows the line item order up to that point.
+        /// One pickup entry for each line item, in line item order, so a line item's index is also
+        /// its pickup's index in the routing matrices.
         /// </summary>
         private List<ItemPickUpLocation> GetItemPickUpLocationList(DriverEligibilityRequestData driverEligibilityData)
         {
@@ -763,11 +763,7 @@ namespace ElraRen.GeneralClasses
                     _itemPickUpLocation.Long = Convert.ToDecimal(_lineItems.PickupLocationLongitude);
                     _itemPickUpLocation.ItemLine = Convert.ToString(_lineItems.LineNumber);
                     _itemPickUpLocation.BasketItemID = Convert.ToString(_lineItems.BasketItemID);
-                    if (lstItemPickUpLocation.GroupBy(s => s.ItemSKU).Where(g => g.Count() > 1).SelectMany(g => g).Count() == 0)
-                    {
-                        lstItemPickUpLocation.Add(_itemPickUpLocation);
-                    }
-                    
+                    lstItemPickUpLocation.Add(_itemPickUpLocation);
                 }
             }
             return lstItemPickUpLocation;

@@ -160,15 +160,15 @@ namespace ElraRen.GeneralClasses
             try
             {
 
-                // Null or unconvertible input gives "0". Otherwise, for example, 3.14159 gives
-                // "3.14".
+                // Null or unconvertible input gives "0". Otherwise, for example, 3.14159 with two
+                // digits gives "3.14".
                 if (objValue == null)
 
                     return "0";
 
                 else
 
-                    return Convert.ToString(Math.Round(ToDouble(objValue), 2));
+                    return Convert.ToString(Math.Round(ToDouble(objValue), digits));
 
             }
             catch (Exception)
