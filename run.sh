@@ -4,7 +4,7 @@
 set -euo pipefail
 ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 STATE="${ROOT}/.run"
-WEBROOT="${ROOT}/002_ElraRen/src/VelsaLia"
+WEBROOT="${ROOT}/src/VelsaLia"
 PIDS=()
 export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 

@@ -47,7 +47,7 @@ namespace VelsaLia.Tests
         [Fact]
         public void ExampleRunsEveryPublicCall()
         {
-            string exe = Path.GetFullPath(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "../../../../001_FENLAVIASharedLibrariesHereMap/example/bin/Debug/net48/FENLAVIA.SharedLibraries.HereMap.Example.exe"));
+            string exe = Path.GetFullPath(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "../../../../src/FENLAVIA.SharedLibraries.HereMap/example/bin/Debug/net48/FENLAVIA.SharedLibraries.HereMap.Example.exe"));
             var config = XDocument.Load(exe + ".config");
             var settings = config.Root.Element("appSettings");
             settings.Elements("add").Where(e => ((string)e.Attribute("key")).StartsWith("HereMap.Token")).Remove();
@@ -81,7 +81,7 @@ namespace VelsaLia.Tests
         /// </summary>
         private static int PasswordsInLog()
         {
-            string folder = Path.GetFullPath(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "../../../../002_ElraRen/src/VelsaLia/Logs"));
+            string folder = Path.GetFullPath(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "../../../../src/VelsaLia/Logs"));
             int count = 0;
             foreach (string file in Directory.Exists(folder) ? Directory.GetFiles(folder, "*.log") : new string[0])
             {
