@@ -302,7 +302,7 @@ namespace VelsaLia
                     return response;
                 #endregion
 
-                using (TransactionScope matrialCode = new TransactionScope(TransactionScopeOption.RequiresNew, TimeSpan.MaxValue))
+                using (TransactionScope driverRatingTransaction = new TransactionScope(TransactionScopeOption.RequiresNew, TimeSpan.MaxValue))
                 {
                     using (SqlConnection connectionDb = new SqlConnection(g_CnnString))
                     {
@@ -340,7 +340,7 @@ namespace VelsaLia
                             // its writes roll back.
                             if (returnValue != null && returnValue > 0)
                             {
-                                matrialCode.Complete();
+                                driverRatingTransaction.Complete();
                                 if (returnValue != null && returnValue > 0)
                                 {
                                     SetResposeData(response, CONST_strSuccess, string.Empty, string.Empty);

@@ -1505,12 +1505,12 @@ namespace VelsaLia
             List<DriverEligibilityStatusResult> listDriverEligibilitySatus = new List<DriverEligibilityStatusResult>();
             g_CompanyUno = Common.CompanyUno;
             g_Common.LogData("Express Eligibility-Start", "");
-            string _requestAuthHeader = g_Common.GetJsonFromObject(new { authHeader.InterfaceUniqueId, authHeader.InterfaceUserName });
-            g_Common.LogData("Express Eligibility-Request Header", _requestAuthHeader);
-            _requestAuthHeader = g_Common.GetJsonFromObject(RequestHeader);
-            g_Common.LogData("Express Eligibility-Request Header", _requestAuthHeader);
-            _requestAuthHeader = g_Common.GetJsonFromObject(driverEligibilityData);
-            g_Common.LogData("Express Eligibility-Request", _requestAuthHeader);
+            string _requestLogData = g_Common.GetJsonFromObject(new { authHeader.InterfaceUniqueId, authHeader.InterfaceUserName });
+            g_Common.LogData("Express Eligibility-Request Header", _requestLogData);
+            _requestLogData = g_Common.GetJsonFromObject(RequestHeader);
+            g_Common.LogData("Express Eligibility-Request Header", _requestLogData);
+            _requestLogData = g_Common.GetJsonFromObject(driverEligibilityData);
+            g_Common.LogData("Express Eligibility-Request", _requestLogData);
 
             try
             {
@@ -1896,11 +1896,11 @@ namespace VelsaLia
         /// <summary>
         /// Order Tranfer Update 
         /// </summary>
-        public void OrderTransferData(string ResponseData, string RequestData, string MethodName, int g_CompanyUno)
+        public void OrderTransferData(string ResponseData, string RequestData, string MethodName, int companyUno)
         {
             // The company number passed in is replaced with Common.CompanyUno, so callers cannot
             // choose the company for the audit row.
-            g_CompanyUno = Common.CompanyUno;
+            companyUno = Common.CompanyUno;
             string tagName = string.Empty;
             try
             {
@@ -1911,7 +1911,7 @@ namespace VelsaLia
                     // built their response, so overwriting them here does not affect what is
                     // returned.
                     adapter.InfUpdLTMSOrderTransferDataForDTLS(RequestData, ResponseData, MethodName,
-                                                               g_CompanyUno, ref g_OutParameter64, ref g_ErrorMessage);
+                                                               companyUno, ref g_OutParameter64, ref g_ErrorMessage);
 
                     if (g_OutParameter64 > 0)
                     {

@@ -379,7 +379,7 @@ namespace ElraRen.GeneralClasses
             for (int i = 0; i < lstDriverLocation.Count; i = i + 7)
             {
                 var lstData = ListOfDriverLocation(lstDriverLocation, (i + 7));
-                _finalResult.AddRange(GetFinalListOfDateTimeMatrixItemWise(lstData, lstItemPickUpLocation, driverEligibilityData, _thresholdLimit));
+                _finalResult.AddRange(GetFinalListOfTimeDistanceMatrixItemWise(lstData, lstItemPickUpLocation, driverEligibilityData, _thresholdLimit));
             }
             return _finalResult;
         }
@@ -452,11 +452,11 @@ namespace ElraRen.GeneralClasses
                             command.Parameters.AddWithValue("@XMLData", objStringBuilder.ToString());
                             command.Parameters.AddWithValue("@Condition", GConvert.ToInt32(0));
                             command.Parameters.AddWithValue("@OutParameter", g_OutParameter).Direction = ParameterDirection.Output;
-                            SqlParameter light = command.Parameters.AddWithValue("@OutErrorMessage", g_ErrorMessage);
-                            light.Direction = ParameterDirection.Output;
+                            SqlParameter outErrorMessageParameter = command.Parameters.AddWithValue("@OutErrorMessage", g_ErrorMessage);
+                            outErrorMessageParameter.Direction = ParameterDirection.Output;
                             // A size of -1 lets the output message use the max length type, so
                             // long messages are not cut off.
-                            light.Size = -1;
+                            outErrorMessageParameter.Size = -1;
                             command.ExecuteNonQuery();
                             g_OutParameter = Convert.ToInt32(command.Parameters["@OutParameter"].Value);
                             g_ErrorMessage = Convert.ToString(command.Parameters["@OutErrorMessage"].Value);
@@ -515,7 +515,7 @@ namespace ElraRen.GeneralClasses
         /// Builds one result row for each pair of line item and driver in this batch. For example,
         /// 3 line items and 7 drivers give 21 rows. Rows are grouped by item first, then by driver.
         /// </summary>
-        private List<DriverTimeDistanceMatrix> GetFinalListOfDateTimeMatrixItemWise(List<DriverLocation> _driverLocation, List<ItemPickUpLocation> _itemPickUpLocation, DriverEligibilityRequestData driverEligibilityData, ThresholdLimit thresholdLimit)
+        private List<DriverTimeDistanceMatrix> GetFinalListOfTimeDistanceMatrixItemWise(List<DriverLocation> _driverLocation, List<ItemPickUpLocation> _itemPickUpLocation, DriverEligibilityRequestData driverEligibilityData, ThresholdLimit thresholdLimit)
         {
             // The origins are the drivers in this batch, in list order. Row indexes of the first
             // matrix therefore match the j loop below.
@@ -616,9 +616,9 @@ namespace ElraRen.GeneralClasses
         private double GetValueFrom2DArrayDistance(int[,] resultDriverToPickUpLocation,
                                            int[,] resultPickUpLocationDelivery,
                                            int sourceId,
-                                           int DestinationId, List<ItemPickUpLocation> _dictinctListOfPickUpLocation)
+                                           int DestinationId, List<ItemPickUpLocation> _itemPickUpLocation)
         {
-            DestinationId = ((DestinationId > (_dictinctListOfPickUpLocation.Count() - 1)) ? _dictinctListOfPickUpLocation.Count() - 1 : DestinationId);
+            DestinationId = ((DestinationId > (_itemPickUpLocation.Count() - 1)) ? _itemPickUpLocation.Count() - 1 : DestinationId);
             double distanceFromDriverlocationToItemPickUpLocation = Convert.ToDouble(resultDriverToPickUpLocation[sourceId, DestinationId]);
             double distancefromPickUpLocationToItemDeliveryLocation = Convert.ToDouble(resultPickUpLocationDelivery[DestinationId, 0]);
             return (distanceFromDriverlocationToItemPickUpLocation) + (distancefromPickUpLocationToItemDeliveryLocation);
@@ -632,9 +632,9 @@ namespace ElraRen.GeneralClasses
         private double GetValueFrom2DArrayTime(int[,] resultDriverToPickUpLocation,
                                                int[,] resultPickUpLocationDelivery,
                                                int sourceId,
-                                               int DestinationId, List<ItemPickUpLocation> _dictinctListOfPickUpLocation)
+                                               int DestinationId, List<ItemPickUpLocation> _itemPickUpLocation)
         {
-            DestinationId = ((_dictinctListOfPickUpLocation.Count() - 1) <= DestinationId) ? _dictinctListOfPickUpLocation.Count() - 1 : DestinationId;
+            DestinationId = ((_itemPickUpLocation.Count() - 1) <= DestinationId) ? _itemPickUpLocation.Count() - 1 : DestinationId;
             double distanceFromDriverlocationToItemPickUpLocation = Convert.ToDouble(resultDriverToPickUpLocation[sourceId, DestinationId]);
             double distancefromPickUpLocationToItemDeliveryLocation = Convert.ToDouble(resultPickUpLocationDelivery[DestinationId, 0]);
             return (distanceFromDriverlocationToItemPickUpLocation) + (distancefromPickUpLocationToItemDeliveryLocation);

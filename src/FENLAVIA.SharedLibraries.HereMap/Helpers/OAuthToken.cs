@@ -75,7 +75,7 @@ namespace FENLAVIA.SharedLibraries.HereMap.Helpers
             string signature_base_string = string.Format("POST&{0}&{1}", Uri.EscapeDataString(OAuthUrl), parameters);
             // The signing key is the escaped secret plus '&' with an empty token secret.
             string oauth_signature = CreateToken(signature_base_string, Uri.EscapeDataString(Secret) + "&");
-            string _base_string = "OAuth oauth_consumer_key=\"" + AccessKey + "\"" +
+            string authorizationHeader = "OAuth oauth_consumer_key=\"" + AccessKey + "\"" +
                 ",oauth_signature_method=\"HMAC-SHA256\"" +
                 ",oauth_timestamp=\"" + timeStamp + "\"" +
                 ",oauth_nonce=\"" + nonce + "\",oauth_version=\"1.0\"" +
@@ -83,7 +83,7 @@ namespace FENLAVIA.SharedLibraries.HereMap.Helpers
 
             using (HttpClient httpClient = new HttpClient())
             {
-                httpClient.DefaultRequestHeaders.Add("Authorization", _base_string);
+                httpClient.DefaultRequestHeaders.Add("Authorization", authorizationHeader);
                 var response = await httpClient.PostAsync(OAuthUrl, new StringContent(string.Format("grant_type={0}",
                   Uri.EscapeDataString("client_credentials")), Encoding.UTF8, "application/x-www-form-urlencoded"));
                 var responseString = await response.Content.ReadAsStringAsync();
