@@ -94,7 +94,6 @@ namespace VelsaLia
             {
                 var requestInJsonString = JsonConvert.SerializeObject(foodShipmentOrderRequestData);
                 var requestHeaderInJsonString = JsonConvert.SerializeObject(RequestHeader);
-                var responseInJsonString = string.Empty;
                 g_Common.LogData("RequestHeader : " + requestHeaderInJsonString); g_Common.LogData("Request : " + requestInJsonString);
                 #region shipmentorderrequestdata validate
                 FoodShipmentValidate(foodShipmentOrderRequestData, response);
@@ -289,7 +288,6 @@ namespace VelsaLia
             {
                 var requestInJsonString = JsonConvert.SerializeObject(driverRatingRequestData);
                 var requestHeaderInJsonString = JsonConvert.SerializeObject(RequestHeader);
-                var responseInJsonString = string.Empty;
                 g_Common.LogData("RequestHeader : " + requestHeaderInJsonString); g_Common.LogData("Request : " + requestInJsonString);
 
                 // The header is filled before validation, so even a rejected rating echoes the
@@ -394,7 +392,6 @@ namespace VelsaLia
             {
                 var requestInJsonString = JsonConvert.SerializeObject(riderCoordinatesRequestData);
                 var requestHeaderInJsonString = JsonConvert.SerializeObject(RequestHeader);
-                var responseInJsonString = string.Empty;
                 g_Common.LogData("RequestHeader : " + requestHeaderInJsonString); g_Common.LogData("Request : " + requestInJsonString);
 
                 // The header is filled before validation, so even a rejected lookup echoes the
@@ -410,7 +407,7 @@ namespace VelsaLia
                 // The order number is passed as a string along with the company number. The last
                 // argument is 0.
                 DataSet riderCoordinatesDS = dataAccess.GetDataInDataset("SpGetDriverRidingLocation", Convert.ToString(riderCoordinatesRequestData.OrderNumber),
-                    Convert.ToInt32(g_CompanyUno), 0);
+                    g_CompanyUno, 0);
                 if (riderCoordinatesDS != null && riderCoordinatesDS.Tables.Count > 0 && riderCoordinatesDS.Tables[0] != null &&
                     riderCoordinatesDS.Tables[0].Rows.Count > 0)
                 {
@@ -502,7 +499,7 @@ namespace VelsaLia
             {
                 Name = name,
                 Value = value
-            }); ;
+            });
         }
 
         /// <summary>

@@ -263,8 +263,6 @@ namespace VelsaLia
                 }
                 xmlOrderDetails.Append("</Root>");
                 g_Common.LogData("Order Details XML : " + Convert.ToString(xmlOrderDetails));
-                var DeliveryLocationLatitude = shipmentOrderRequestData.DeliveryLocationLatitude;
-                var DeliveryLocationLongitude = shipmentOrderRequestData.DeliveryLocationLongitude;
                 // An OrderType of "CANCEL", compared case-insensitively, sends the request to the
                 // cancel procedure instead of insert or update. The line-item XML is still built
                 // but not used on that path. OrderType must be non-null here or the catch below
@@ -373,8 +371,8 @@ namespace VelsaLia
                                 cmd.Parameters.AddWithValue("@ZoneName", ZoneName);
                                 cmd.Parameters.AddWithValue("@RegionCode", RegionCode);
                                 cmd.Parameters.AddWithValue("@RegionName", RegionName);
-                                cmd.Parameters.AddWithValue("@Latitude", DeliveryLocationLatitude);
-                                cmd.Parameters.AddWithValue("@Longitude", DeliveryLocationLongitude);
+                                cmd.Parameters.AddWithValue("@Latitude", shipmentOrderRequestData.DeliveryLocationLatitude);
+                                cmd.Parameters.AddWithValue("@Longitude", shipmentOrderRequestData.DeliveryLocationLongitude);
                                 cmd.Parameters.AddWithValue("@AccountNumber", shipmentOrderRequestData.AccountNumber);
                                 cmd.Parameters.AddWithValue("@CompanyUno", g_CompanyUno);
                                 cmd.Parameters.AddWithValue("@XMLData", Convert.ToString(xmlOrderDetails));
@@ -807,13 +805,10 @@ namespace VelsaLia
 
                 System.Text.StringBuilder xmlTransferInventoryItemDetails = new System.Text.StringBuilder();
                 xmlTransferInventoryItemDetails.Append("<Root>");
-                foreach (var requestrow in LstTransferredInventoryItemRequestData)
+                foreach (var row in LstTransferredInventoryItemRequestData)
                 {
-                    var row = requestrow;
                     for (int i = 0; i < row.TransferredInventoryItems.Count; i++)
                     {
-                        TransferredInventoryItems TransferredInventoryItemsRow = new TransferredInventoryItems();
-
                         if (string.IsNullOrEmpty(row.TransferredInventoryItems[i].SKU))
                         {
                             response.Status = CONST_strFailed;
@@ -838,8 +833,8 @@ namespace VelsaLia
 
                         // OrderNumber and ClientReferenceID come from the outer request row; the
                         // item fields come from the inner list.
-                        xmlTransferInventoryItemDetails.Append("<TransferInventoryItemDetails OrderNumber='" + SecurityElement.Escape(requestrow.OrderNumber) + "'");
-                        xmlTransferInventoryItemDetails.Append(" ClientReferenceID='" + SecurityElement.Escape(requestrow.ClientReferenceID) + "'");
+                        xmlTransferInventoryItemDetails.Append("<TransferInventoryItemDetails OrderNumber='" + SecurityElement.Escape(row.OrderNumber) + "'");
+                        xmlTransferInventoryItemDetails.Append(" ClientReferenceID='" + SecurityElement.Escape(row.ClientReferenceID) + "'");
                         xmlTransferInventoryItemDetails.Append(" SKU='" + SecurityElement.Escape(row.TransferredInventoryItems[i].SKU) + "'");
                         xmlTransferInventoryItemDetails.Append(" Description='" + SecurityElement.Escape(row.TransferredInventoryItems[i].Description) + "'");
                         xmlTransferInventoryItemDetails.Append(" SerialNumber='" + SecurityElement.Escape(row.TransferredInventoryItems[i].SerialNumber) + "'");
@@ -925,15 +920,12 @@ namespace VelsaLia
                 }
                 else
                 {
-                    // Convert.ToDateTime throws on an unparsable date. The catch below then
-                    // reports it as "DeliveredBy Not Found".
-                    var DeliveryDate = Convert.ToDateTime(driverDeliveryRequest.DeliveryDate);
                     g_Common.LogData("RequestHeader.RequestedSystem : " + RequestHeader.RequestedSystem);
                     g_Common.LogData("RequestHeader.TransactionID : " + RequestHeader.TransactionID);
                     requestData = "DriverDeliveryOrderList - DeliveredBy: " + driverDeliveryRequest.DeliveredBy + ",DeliveredDate:" + Convert.ToString(driverDeliveryRequest.DeliveryDate);
                     g_Common.LogData(requestData);
                     MethodName = MethodBase.GetCurrentMethod().Name;
-                    var orderDetailsResult = SQLHelper.ExecuteDataset(g_CnnString, "SpInfUpdLTMSDriverDeliveryOrderListForDTLS", driverDeliveryRequest.DeliveredBy, Convert.ToDateTime(driverDeliveryRequest.DeliveryDate), g_CompanyUno);
+                    var orderDetailsResult = SQLHelper.ExecuteDataset(g_CnnString, "SpInfUpdLTMSDriverDeliveryOrderListForDTLS", driverDeliveryRequest.DeliveredBy, driverDeliveryRequest.DeliveryDate, g_CompanyUno);
                     if (orderDetailsResult.Tables[0].Rows.Count > 0)
                     {
                         foreach (DataRow rowItem in orderDetailsResult.Tables[0].Rows)
@@ -1686,11 +1678,8 @@ namespace VelsaLia
         /// </summary>
         private string GetAgentName(List<GeneralClasses.DriverTimeDistanceMatrix> _finalEligibleDriverList, LineItems lineItemRowsRow)
         {
-            var listagent = _finalEligibleDriverList.Where(driver => driver.ItemSKU == lineItemRowsRow.ItemSKU && driver.ItemLineNo == lineItemRowsRow.LineNumber
-          && driver.IsEstimatedDeliveryTimeEligible && driver.IsEstimatedDistanceEligible).OrderBy(driver => driver.DriverTotalDistanceToTravel).Select(driver => driver.DriverName).ToList();
-
-            string strfinalagent = listagent.FirstOrDefault();
-            return strfinalagent;
+            return _finalEligibleDriverList.Where(driver => driver.ItemSKU == lineItemRowsRow.ItemSKU && driver.ItemLineNo == lineItemRowsRow.LineNumber
+          && driver.IsEstimatedDeliveryTimeEligible && driver.IsEstimatedDistanceEligible).OrderBy(driver => driver.DriverTotalDistanceToTravel).Select(driver => driver.DriverName).FirstOrDefault();
         }
 
         [WebMethod(Description = "Shipment Order Status Check")]

@@ -278,14 +278,12 @@ namespace ElraRen.GeneralClasses
 
         public T GetObjectFromJson<T>(string json)
         {
-            var deserializeObject = JsonConvert.DeserializeObject<T>(json);
-            return deserializeObject;
+            return JsonConvert.DeserializeObject<T>(json);
         }
 
         #endregion
         public List<DriverTimeDistanceMatrix> GetListOfEligibleDriverInResponse(DataSet _dsResult, DriverEligibilityRequestData driverEligibilityData)
         {
-            List<DriverTimeDistanceMatrix> _lstDriverTimeDistanceMatrix = new List<DriverTimeDistanceMatrix>();
             return GetDriverTimeAndDistanceItemWise(_dsResult, driverEligibilityData);
         }
 
@@ -368,7 +366,6 @@ namespace ElraRen.GeneralClasses
 
         public List<DriverTimeDistanceMatrix> GetDriverTimeAndDistanceItemWise(DataSet _dsResult, DriverEligibilityRequestData driverEligibilityData)
         {
-           List<DriverTimeDistanceMatrix> _lstDriverTimeDistanceMatrix = new List<DriverTimeDistanceMatrix>();
             var lstDriverLocation = GetDriverLocationList(_dsResult);
             var  lstItemPickUpLocation = GetItemPickUpLocationList(driverEligibilityData);
             ThresholdLimit _thresholdLimit = GetThresholdLimit(_dsResult);
@@ -416,10 +413,10 @@ namespace ElraRen.GeneralClasses
                     objStringBuilder.Append(" ItemPickUpLocationLong='" + Convert.ToDouble(_driverTimeDistanceMatrix.ItemPickUpLocationLong).ToString(CultureInfo.InvariantCulture) + "'");
                     objStringBuilder.Append(" DeliveryLocationLat='" + Convert.ToDouble(_driverTimeDistanceMatrix.DeliveryLocationLat).ToString(CultureInfo.InvariantCulture) + "'");
                     objStringBuilder.Append(" DeliveryLocationLong='" + Convert.ToDouble(_driverTimeDistanceMatrix.DeliveryLocationLong).ToString(CultureInfo.InvariantCulture) + "'");
-                    objStringBuilder.Append(" DriverTotalDistanceToTravel='" + Convert.ToDouble(_driverTimeDistanceMatrix.DriverTotalDistanceToTravel).ToString(CultureInfo.InvariantCulture) + "'");
-                    objStringBuilder.Append(" DriverTotalTimeToTravel='" + Convert.ToDouble(_driverTimeDistanceMatrix.DriverTotalTimeToTravel).ToString(CultureInfo.InvariantCulture) + "'");
-                    objStringBuilder.Append(" IsEstimatedDistanceEligible='" + Convert.ToBoolean(_driverTimeDistanceMatrix.IsEstimatedDistanceEligible).ToString() + "'");
-                    objStringBuilder.Append(" IsEstimatedDeliveryTimeEligible='" + Convert.ToBoolean(_driverTimeDistanceMatrix.IsEstimatedDeliveryTimeEligible).ToString() + "'");
+                    objStringBuilder.Append(" DriverTotalDistanceToTravel='" + _driverTimeDistanceMatrix.DriverTotalDistanceToTravel.ToString(CultureInfo.InvariantCulture) + "'");
+                    objStringBuilder.Append(" DriverTotalTimeToTravel='" + _driverTimeDistanceMatrix.DriverTotalTimeToTravel.ToString(CultureInfo.InvariantCulture) + "'");
+                    objStringBuilder.Append(" IsEstimatedDistanceEligible='" + _driverTimeDistanceMatrix.IsEstimatedDistanceEligible.ToString() + "'");
+                    objStringBuilder.Append(" IsEstimatedDeliveryTimeEligible='" + _driverTimeDistanceMatrix.IsEstimatedDeliveryTimeEligible.ToString() + "'");
                     objStringBuilder.Append(" />");
                 }
 
@@ -431,7 +428,7 @@ namespace ElraRen.GeneralClasses
                     objStringBuilder.Append(" Eligibility ='" + SecurityElement.Escape(Convert.ToString(_driverItemWiseResults.Eligibility)) + "'");
                     // IsEligibility comes from whether AgentName is non-empty, not from the
                     // Eligibility text.
-                    objStringBuilder.Append(" IsEligibility ='" + Convert.ToBoolean(EligibilityBit(_driverItemWiseResults.AgentName)) + "'");
+                    objStringBuilder.Append(" IsEligibility ='" + EligibilityBit(_driverItemWiseResults.AgentName) + "'");
                     objStringBuilder.Append(" />");
                 }
                 objStringBuilder.Append("</Root>");
@@ -450,7 +447,7 @@ namespace ElraRen.GeneralClasses
                             // A timeout of 0 lets the command wait without limit.
                             command.CommandTimeout = 0;
                             command.Parameters.AddWithValue("@XMLData", objStringBuilder.ToString());
-                            command.Parameters.AddWithValue("@Condition", GConvert.ToInt32(0));
+                            command.Parameters.AddWithValue("@Condition", 0);
                             command.Parameters.AddWithValue("@OutParameter", g_OutParameter).Direction = ParameterDirection.Output;
                             SqlParameter outErrorMessageParameter = command.Parameters.AddWithValue("@OutErrorMessage", g_ErrorMessage);
                             outErrorMessageParameter.Direction = ParameterDirection.Output;
@@ -467,12 +464,10 @@ namespace ElraRen.GeneralClasses
                             {
                                 trans.Complete();
                                 _retval = GConvert.ToInt64(g_OutParameter);
-                                string _InterfaceUserMessage = g_ErrorMessage;
                             }
                             else
                             {
                                 trans.Complete();
-                                string _InterfaceUserMessage = g_ErrorMessage;
                             }
                         }
                     }
@@ -520,8 +515,7 @@ namespace ElraRen.GeneralClasses
             // The origins are the drivers in this batch, in list order. Row indexes of the first
             // matrix therefore match the j loop below.
             WayPoint[] WayPointsdriverLocation = GetWayPointArray(_driverLocation.Cast<LocationCordinates>().ToList(), null);
-            List<ItemPickUpLocation> _itempickUpLocationList = _itemPickUpLocation;
-            WayPoint[] WayPointsItemPickUplocation = GetWayPointArray(_itempickUpLocationList.Cast<LocationCordinates>().ToList(), null);
+            WayPoint[] WayPointsItemPickUplocation = GetWayPointArray(_itemPickUpLocation.Cast<LocationCordinates>().ToList(), null);
             MatrixRequest matrixRequesttDriverToPickUpLocation = new MatrixRequest();
             matrixRequesttDriverToPickUpLocation.origins = WayPointsdriverLocation;
             matrixRequesttDriverToPickUpLocation.destinations = WayPointsItemPickUplocation;
@@ -534,7 +528,7 @@ namespace ElraRen.GeneralClasses
             LogData("Express Delivery: Driver to Pickup Response", this.GetJsonFromObject<MatrixResponse>(matrixResponseDriverToPickUpLocation));
             // The second call routes from every pickup point to the single delivery address. Its
             // result matrix has exactly one column, index 0.
-            WayPoint[] WayPointsItemPickUplocationToDelivery = GetWayPointArray(_itempickUpLocationList.Cast<LocationCordinates>().ToList(), null);
+            WayPoint[] WayPointsItemPickUplocationToDelivery = GetWayPointArray(_itemPickUpLocation.Cast<LocationCordinates>().ToList(), null);
             List<ItemPickUpLocation> lstAllFinalDeliveryLocation = GetAllFinalDeliveryLocation(_itemPickUpLocation, driverEligibilityData);
             WayPoint[] WayPointsAllItemDeliveryLocation = GetWayPointArray(lstAllFinalDeliveryLocation.Cast<LocationCordinates>().ToList(), null);
             // The same request object is reused for the second call. Origins, destinations and
@@ -619,8 +613,8 @@ namespace ElraRen.GeneralClasses
                                            int DestinationId, List<ItemPickUpLocation> _itemPickUpLocation)
         {
             DestinationId = ((DestinationId > (_itemPickUpLocation.Count() - 1)) ? _itemPickUpLocation.Count() - 1 : DestinationId);
-            double distanceFromDriverlocationToItemPickUpLocation = Convert.ToDouble(resultDriverToPickUpLocation[sourceId, DestinationId]);
-            double distancefromPickUpLocationToItemDeliveryLocation = Convert.ToDouble(resultPickUpLocationDelivery[DestinationId, 0]);
+            double distanceFromDriverlocationToItemPickUpLocation = resultDriverToPickUpLocation[sourceId, DestinationId];
+            double distancefromPickUpLocationToItemDeliveryLocation = resultPickUpLocationDelivery[DestinationId, 0];
             return (distanceFromDriverlocationToItemPickUpLocation) + (distancefromPickUpLocationToItemDeliveryLocation);
         }
 
@@ -635,8 +629,8 @@ namespace ElraRen.GeneralClasses
                                                int DestinationId, List<ItemPickUpLocation> _itemPickUpLocation)
         {
             DestinationId = ((_itemPickUpLocation.Count() - 1) <= DestinationId) ? _itemPickUpLocation.Count() - 1 : DestinationId;
-            double distanceFromDriverlocationToItemPickUpLocation = Convert.ToDouble(resultDriverToPickUpLocation[sourceId, DestinationId]);
-            double distancefromPickUpLocationToItemDeliveryLocation = Convert.ToDouble(resultPickUpLocationDelivery[DestinationId, 0]);
+            double distanceFromDriverlocationToItemPickUpLocation = resultDriverToPickUpLocation[sourceId, DestinationId];
+            double distancefromPickUpLocationToItemDeliveryLocation = resultPickUpLocationDelivery[DestinationId, 0];
             return (distanceFromDriverlocationToItemPickUpLocation) + (distancefromPickUpLocationToItemDeliveryLocation);
         }
 
@@ -649,7 +643,6 @@ namespace ElraRen.GeneralClasses
         {
             List<ItemPickUpLocation> returnvalue = new List<ItemPickUpLocation>();
             var itemWise = new ItemPickUpLocation();
-            itemWise = new ItemPickUpLocation();
             itemWise.ItemLine = "0";
             itemWise.ItemSKU = "FDL";
             itemWise.Lat = Convert.ToDecimal(driverEligibilityData.DeliveryLocationLatitude);

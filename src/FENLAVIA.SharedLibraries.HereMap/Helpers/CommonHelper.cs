@@ -64,12 +64,11 @@ namespace FENLAVIA.SharedLibraries.HereMap.Helpers
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
                 httpClient.DefaultRequestHeaders.Add("Connection", "Keep-Alive");
                 httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                var response = new HttpResponseMessage();
                 var content = new StringContent(serializedJson, Encoding.UTF8, "application/json");
                 // Sets TLS 1.2 process-wide before the call, because .NET Framework 4.5 does not
                 // offer it by default.
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                response = await httpClient.PostAsync(url, content);
+                var response = await httpClient.PostAsync(url, content);
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonResponse = await response.Content.ReadAsStringAsync();
@@ -95,12 +94,11 @@ namespace FENLAVIA.SharedLibraries.HereMap.Helpers
             using (var httpClient = new HttpClient())
             {
                 httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                var response = new HttpResponseMessage();
                 var content = new StringContent(serializedJson, Encoding.UTF8, "application/json");
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 // Blocks on .Result instead of awaiting, so under a synchronizing context this
                 // call can deadlock.
-                response = httpClient.PostAsync(url, content).Result;
+                var response = httpClient.PostAsync(url, content).Result;
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonResponse = await response.Content.ReadAsStringAsync();
@@ -126,9 +124,8 @@ namespace FENLAVIA.SharedLibraries.HereMap.Helpers
                     httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
                     httpClient.DefaultRequestHeaders.Add("Connection", "Keep-Alive");
                     httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    var response = new HttpResponseMessage();
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                    response = await httpClient.GetAsync(url);
+                        ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+                    var response = await httpClient.GetAsync(url);
                     if (response.IsSuccessStatusCode)
                     {
                         var jsonResponse = await response.Content.ReadAsStringAsync();
@@ -158,9 +155,8 @@ namespace FENLAVIA.SharedLibraries.HereMap.Helpers
             using (var httpClient = new HttpClient())
             {
                 httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                var response = new HttpResponseMessage();
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                response = httpClient.GetAsync(url).Result;
+                var response = httpClient.GetAsync(url).Result;
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonResponse = await response.Content.ReadAsStringAsync();
@@ -199,10 +195,9 @@ namespace FENLAVIA.SharedLibraries.HereMap.Helpers
                         httpClient.DefaultRequestHeaders.Add(header.Key, header.Value);
                     }
                 }
-                var response = new HttpResponseMessage();
                 var content = new StringContent(serializedJson, Encoding.UTF8, "application/json");
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                response = await httpClient.PostAsync(url, content);
+                var response = await httpClient.PostAsync(url, content);
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonResponse = await response.Content.ReadAsStringAsync();

@@ -19,7 +19,7 @@ namespace FENLAVIA.SharedLibraries.HereMap.Helpers
         /// <returns></returns>
         public async Task<GeoAddress> GetLocation(float lat, float lng)
         {
-            string url = CommonHelper.GeocodingDiscoverUrl; ;
+            string url = CommonHelper.GeocodingDiscoverUrl;
             string apiKey = CommonHelper.ApiKey;
             if (string.IsNullOrEmpty(apiKey))
             {

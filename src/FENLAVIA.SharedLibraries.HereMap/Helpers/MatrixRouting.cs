@@ -42,10 +42,9 @@ namespace FENLAVIA.SharedLibraries.HereMap.Helpers
                 throw new Exception("Routing Matrix Url is not provided.");
             }
 
-            var tokenData = await Oauth.GetToken();
-            string serializedData = string.Empty;
+            await Oauth.GetToken();
             Url = string.Format("{0}{1}", Url, "?async=true");
-            serializedData = JsonConvert.SerializeObject(request);
+            string serializedData = JsonConvert.SerializeObject(request);
             var responseData = await CommonHelper.PostAsync(CommonHelper.BearerToken, Url, serializedData);
             return JsonConvert.DeserializeObject<MatrixResponse>(responseData);
         }
@@ -132,7 +131,7 @@ namespace FENLAVIA.SharedLibraries.HereMap.Helpers
         /// </summary>
         public async Task<MatrixResponse> GetRoutingMatrixStatusWithToken(string Url)
         {
-            var tokenData = await Oauth.GetToken();
+            await Oauth.GetToken();
             var responseData = await CommonHelper.GetAsync(CommonHelper.BearerToken, new Uri(Url));
             return JsonConvert.DeserializeObject<MatrixResponse>(responseData);
         }
