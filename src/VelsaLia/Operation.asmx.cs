@@ -130,8 +130,8 @@ namespace VelsaLia
                 {
                     // The city must be one of seven fixed codes, compared case-insensitively
                     // through ToUpper. Example: "dxb" passes.
-                    if (!(shipmentOrderRequestData.City.ToUpper() == "DXB" || shipmentOrderRequestData.City.ToUpper() == "AUH" || shipmentOrderRequestData.City.ToUpper() == "SHJ" || shipmentOrderRequestData.City.ToUpper() == "AJM"
-                          || shipmentOrderRequestData.City.ToUpper() == "FUJ" || shipmentOrderRequestData.City.ToUpper() == "RAK" || shipmentOrderRequestData.City.ToUpper() == "UAQ"))
+                    if (!(shipmentOrderRequestData.City.ToUpper() == EmirateStateCode.Dubai || shipmentOrderRequestData.City.ToUpper() == EmirateStateCode.AbuDhabi || shipmentOrderRequestData.City.ToUpper() == EmirateStateCode.Sharjah || shipmentOrderRequestData.City.ToUpper() == EmirateStateCode.Ajman
+                          || shipmentOrderRequestData.City.ToUpper() == EmirateStateCode.Fujairah || shipmentOrderRequestData.City.ToUpper() == EmirateStateCode.RasAlKhaimah || shipmentOrderRequestData.City.ToUpper() == EmirateStateCode.UmmAlQuwain))
                     {
 
                         response.Status = CONST_strFailed;

@@ -7,6 +7,7 @@ using System.Configuration;
 using System.Collections.Generic;
 using ElraRen.DataClasses;
 using VelsaLia.GeneralClasses;
+using FENLAVIA.SharedLibraries.HereMap.Constants;
 using FENLAVIA.SharedLibraries.HereMap.Models;
 using FENLAVIA.SharedLibraries.HereMap.Helpers;
 using System.Text;
@@ -519,8 +520,7 @@ namespace ElraRen.GeneralClasses
             MatrixRequest matrixRequesttDriverToPickUpLocation = new MatrixRequest();
             matrixRequesttDriverToPickUpLocation.origins = WayPointsdriverLocation;
             matrixRequesttDriverToPickUpLocation.destinations = WayPointsItemPickUplocation;
-            string[] mattrix = { "travelTimes", "distances" };
-            matrixRequesttDriverToPickUpLocation.matrixAttributes = mattrix;
+            matrixRequesttDriverToPickUpLocation.matrixAttributes = new string[] { MatrixRoutingConstants.MATRIX_ATTRIBUTES_TRAVEL_TIMES, MatrixRoutingConstants.MATRIX_ATTRIBUTES_DISTANCES };
             LogData("Express Delivery: Driver to Pickup Request", this.GetJsonFromObject<MatrixRequest>(matrixRequesttDriverToPickUpLocation));
             // The call blocks on .Result until the routing service answers. Both matrices are
             // needed before any row can be built.
@@ -535,7 +535,7 @@ namespace ElraRen.GeneralClasses
             // attributes are all overwritten, so nothing from the first request carries over.
             matrixRequesttDriverToPickUpLocation.origins = WayPointsItemPickUplocationToDelivery;
             matrixRequesttDriverToPickUpLocation.destinations = WayPointsAllItemDeliveryLocation;
-            matrixRequesttDriverToPickUpLocation.matrixAttributes = new string[] { "travelTimes", "distances" };
+            matrixRequesttDriverToPickUpLocation.matrixAttributes = new string[] { MatrixRoutingConstants.MATRIX_ATTRIBUTES_TRAVEL_TIMES, MatrixRoutingConstants.MATRIX_ATTRIBUTES_DISTANCES };
             LogData("Express Delivery: Pickup to delivery Request", this.GetJsonFromObject<MatrixRequest>(matrixRequesttDriverToPickUpLocation));
             var matrixResponsePickUpLocationToDelivery = new MatrixRouting().GetRoutingMatrix(matrixRequesttDriverToPickUpLocation).Result;
             LogData("Express Delivery: Pickup  to delivery Response", this.GetJsonFromObject<MatrixResponse>(matrixResponsePickUpLocationToDelivery));
